@@ -222,13 +222,13 @@ namespace SelmeVia.Communication.Tcp
           }
           if (counter < 0)
             RaiseComException(String.Format(rsConnectionTimeoutExpired,
-              ConnectionParams[TcpConnectionTimeout]), true, ComException.ComExceptionKind.Timeout);
+              ConnectionParams[TcpConnectionTimeout]), true, ComException.ComExceptionKind.TimeoutWithoutData);
           else if (!client.Connected)
           {
             if (lastOpenError != null)
-              RaiseComException(lastOpenError, true, ComException.ComExceptionKind.Timeout);
+              RaiseComException(lastOpenError, true, ComException.ComExceptionKind.TimeoutWithoutData);
             else
-              RaiseComException(rsErrorSocketConnecting, true, ComException.ComExceptionKind.Timeout);
+              RaiseComException(rsErrorSocketConnecting, true, ComException.ComExceptionKind.TimeoutWithoutData);
           }
 
           if (bool.Parse(ConnectionParams[TcpSsl]))
@@ -293,8 +293,8 @@ namespace SelmeVia.Communication.Tcp
               }
               if (counter < 0)
                 RaiseComException(String.Format(rsDisconnectionTimeoutExpired,
-                  ConnectionParams[TcpDisconnectionTimeout]), true, ComException.ComExceptionKind.CloseError);
-              else if (lastCloseError != null) RaiseComException(lastCloseError, true, ComException.ComExceptionKind.CloseError);
+                  ConnectionParams[TcpDisconnectionTimeout]), true, ComException.ComExceptionKind.CanNotCloseChannel);
+              else if (lastCloseError != null) RaiseComException(lastCloseError, true, ComException.ComExceptionKind.CanNotCloseChannel);
             }
           }
           finally
@@ -364,7 +364,7 @@ namespace SelmeVia.Communication.Tcp
     {
       if (data.Count > 0)
       {
-        if (stream == null) RaiseComException(rsErrorSocketDisconnected, false, ComException.ComExceptionKind.TotalError);
+        if (stream == null) RaiseComException(rsErrorSocketDisconnected, false, ComException.ComExceptionKind.ChannelIsNotAccesible);
         try
         {
           stream.WriteTimeout = StartReceiveTimeout;

@@ -6,9 +6,6 @@ using System.Threading;
 namespace SelmeVia.Communication
 {
 
-	public delegate bool WaitingTerminateProc(ByteBuffer receivedData);
-	public delegate DateTime GetCurrentTimeProc();
-
 	/// <summary>
 	/// Defines common base class for all communication classes.
 	/// </summary>
