@@ -64,7 +64,7 @@ namespace SelmeVia.Communication
     private ByteBuffer _OutputLineSeparator = (ByteBuffer)(new byte[] { 13, 10 }); // CR LF
     
     /// <summary>
-    /// Chunk size in bytes for the Text, Hex and Dec data lines. It is ignored in Aria mode, which
+    /// Chunk size in bytes for the Chars, Hex and Dec data lines. It is ignored in Lines mode, which
     /// splits at the line separators.
     /// </summary>
     private int _DisplayBytesLength = 16;
@@ -455,7 +455,7 @@ namespace SelmeVia.Communication
       try
       {
         addLogMessageLine(String.Format(rsReceivingFrom, data.Count, getSourceParamsInfo(sourceParams)));
-        if (Debug) addLogDataLines(Communicator.ByteFlowDirection.Receive, data);
+        if (Debug) addLogDataLines(Communicator.ByteFlowDirection.Input, data);
 
         // Works on a copy so handlers run without holding the semaphore. Registration may then
         // happen during dispatch without deadlock, and changes take effect with the next message.
@@ -500,7 +500,7 @@ namespace SelmeVia.Communication
           if ((reply != null) && (reply.Count > 0) && (sourceStream != null))
           {
             addLogMessageLine(String.Format(rsSendingTo, reply.Count, getSourceParamsInfo(sourceParams)));
-            if (Debug) addLogDataLines(Communicator.ByteFlowDirection.Send, reply);
+            if (Debug) addLogDataLines(Communicator.ByteFlowDirection.Output, reply);
             sendReply(sourceStream, reply);
           }
           if (Debug) addLogMessageLine(rsDispatchedAdditional);
@@ -809,7 +809,7 @@ namespace SelmeVia.Communication
     }
     
     /// <summary>
-    /// None mode gives no lines. Aria splits at the separator for the given direction, with the
+    /// None mode gives no lines. Lines splits at the separator for the given direction, with the
     /// separator flag set to true. The other modes cut the data into DisplayBytesLength pieces.
     /// Empty data gives no lines.
     /// </summary>
@@ -821,9 +821,9 @@ namespace SelmeVia.Communication
         ByteBuffer[] items = new ByteBuffer[0];
         if (data.Count > 0)
         {
-          if (ByteDisplayMode == Communicator.ByteDisplayModes.Aria)
+          if (ByteDisplayMode == Communicator.ByteDisplayModes.Lines)
           {
-            if (flowDirection == Communicator.ByteFlowDirection.Receive)
+            if (flowDirection == Communicator.ByteFlowDirection.Input)
               items = data.Split(InputLineSeparator, true);
             else
               items = data.Split(OutputLineSeparator, true);
@@ -855,7 +855,7 @@ namespace SelmeVia.Communication
     private string createLogDataLineMessage(Communicator.ByteFlowDirection flowDirection, ByteBuffer data)
     {
       string result;
-      if (flowDirection == Communicator.ByteFlowDirection.Receive)
+      if (flowDirection == Communicator.ByteFlowDirection.Input)
         result = ">> ";
       else
         result = "<< ";
@@ -863,9 +863,9 @@ namespace SelmeVia.Communication
       // Characters below space are shown as hex codes, for example CR as "#0D" with a single-byte
       // encoding or "#000D" otherwise. They are dropped completely when DisplaySystemChars is
       // false.
-      if ((ByteDisplayMode == Communicator.ByteDisplayModes.Text) || (ByteDisplayMode == Communicator.ByteDisplayModes.Aria))
+      if ((ByteDisplayMode == Communicator.ByteDisplayModes.Chars) || (ByteDisplayMode == Communicator.ByteDisplayModes.Lines))
       {
-        Encoding enc = (flowDirection == Communicator.ByteFlowDirection.Receive)? InputEncoding : OutputEncoding;
+        Encoding enc = (flowDirection == Communicator.ByteFlowDirection.Input)? InputEncoding : OutputEncoding;
         string s = enc.GetString(data, 0, data.Count);
         for (int i = 0; i < s.Length; i ++)
         {
@@ -902,7 +902,7 @@ namespace SelmeVia.Communication
     /// Result is the message, ". ", then the handler text or e.Message. OnBuildExceptionMessage
     /// replaces e.Message rather than adding to it.
     /// </summary>
-    private string buildExceptionMessage(string message, Exception e)
+    protected string buildExceptionMessage(string message, Exception e)
     {
       string s = message;
       if (OnBuildExceptionMessage != null)

@@ -396,31 +396,31 @@ namespace SelmeVia.Communication.Plc
                                     else
                                     {
                                         MecaInterface.LogDebug("mutex locked - cannot access DataRequest structures");
-                                        MecaInterface.DataConfirm(255, DSAP, LSAP, dadr, TxResult.TX_STATUS_TIMEOUT);
+                                        MecaInterface.DataConfirm(255, DSAP, LSAP, dadr, TxResult.MutexBusy);
                                     }
 
-                                    TxResult res = TxResult.TX_STATUS_ERR;
+                                    TxResult res = TxResult.DataFail;
                                     // This maps the modem's result code: 0 is completed, 1 means
                                     // the driver queue is full and the request was rejected, 2 is
                                     // a transmit failure, and anything else is unknown.
                                     switch (DatRes)
                                     {
                                         case 0:
-                                            res = TxResult.TX_STATUS_COMPLETED;
+                                            res = TxResult.DataOk;
                                             break;
 
                                         case 1:
-                                            res = TxResult.TX_STATUS_REJECTED;
+                                            res = TxResult.DeviceQueueFull;
                                             MecaInterface.LogInfo("DLP-DAT  Driver que full - be gentle to PLC you fucker");
                                             break;
 
                                         case 2:
-                                            res = TxResult.TX_STATUS_ERR;
+                                            res = TxResult.DataFail;
                                             MecaInterface.LogDebug("DLP-DAT  Tx failed");
                                             break;
 
                                         default:
-                                            res = TxResult.TX_STATUS_UNKNOWN;
+                                            res = TxResult.DriverDefaultError;
                                             break;
                                     }
 
@@ -707,15 +707,15 @@ namespace SelmeVia.Communication.Plc
             // once the headers are added.
             if (Data432.length > 1024 || Data432.length == 0)
             {
-                MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.TX_STATUS_INVALID_PARAM);
+                MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.InvlaidSize);
                 return -1;
             }
 
             // Addresses 0 and 65535 are refused as destinations. They are reported back with
-            // TX_STATUS_DADDR and are never sent.
+            // InvalidAdr and are never sent.
             if ((Data432.dadr == 0) || (Data432.dadr == 65535))
             {
-                MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.TX_STATUS_DADDR);
+                MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.InvalidAdr);
                 return -1;
             }
 
@@ -761,7 +761,7 @@ namespace SelmeVia.Communication.Plc
             if (len <= 0)
             {
                 MecaInterface.LogInfo("ERR_LOG DLP-DAT Data request not sent");
-                MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.TX_STATUS_FAILED);
+                MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.DriverDefaultError);
 
                 if (!MsgManager.CheckSocket(Sck))
                 {
@@ -779,7 +779,7 @@ namespace SelmeVia.Communication.Plc
             if (len != idx)
             {
                 MecaInterface.LogInfo("ERR_LOG DLP-DAT Data request sent partially - error");
-                MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.TX_STATUS_FAILED);
+                MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.DriverDefaultError);
                 return len;
             }
 

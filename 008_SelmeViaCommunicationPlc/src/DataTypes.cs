@@ -33,12 +33,13 @@ namespace SelmeVia.Communication.Plc
     }
 
     /// <summary>
-    /// FSM and COMM are 21-byte buffers. The first byte is set to 0 so each one starts out empty.
+    /// FSM takes the file name of an upgrade event, up to 42 bytes; COMM is 21 bytes. The first
+    /// byte is set to 0 so each one starts out empty.
     /// </summary>
     public class PrimeFupEvent
     {
         public uint cnt = 0;
-        public byte[] FSM = new byte[21];
+        public byte[] FSM = new byte[42];
         public byte[] COMM = new byte[21];
         public ulong eui48 = 0;
 

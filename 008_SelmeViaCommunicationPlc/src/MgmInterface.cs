@@ -117,7 +117,7 @@ namespace SelmeVia.Communication.Plc
             if (Adr == 0 || Adr > 65535) // 0xFFFF)
             {
                 UplinkInterface.LogInfo(String.Format("MINOR_ERR_LOG  DLC-MXD  Node address invalid ({0})", Adr));
-                return TxResult.TX_ADDR_INVALID;
+                return TxResult.InvalidAdr;
             }
 
             if (Adr != 16383)
@@ -125,11 +125,11 @@ namespace SelmeVia.Communication.Plc
                 if (Table.AdrToPos(Adr) == ushort.MaxValue)
                 {
                     UplinkInterface.LogDebug("MINOR_ERR_LOG  DLC-MXD  Node not present");
-                    return TxResult.TX_ADDR_NOT;
+                    return TxResult.NodeMissing;
 
                 }
             }
-            return TxResult.TX_OK;
+            return TxResult.DataOk;
         }
 
         public bool Start(IPAddress IP, UInt16 port)
@@ -452,7 +452,8 @@ namespace SelmeVia.Communication.Plc
             len += MsgManager.BuildTlvHdr(len, 0x608, 6, TxBuf); //#define PRIME_TLV_MGMT_PRIME_FUP_PAGE_SIZE    0x608   /**< Page Size : 32, 64, 128 or 192.  Type: UINT16 */
             len += MsgManager.Htons(len, PageSize, TxBuf);
             len += MsgManager.BuildTlvHdr(len, 0x603, 10, TxBuf);  //#define PRIME_TLV_MGMT_PRIME_FUP_NODE_EUI48   0x603   /**< Node EUI. Type: array of 6 UINT8 bytes. */
-            len += MsgManager.Htonlong(len, Eui48, TxBuf);
+            len += MsgManager.Htons(len, (ushort)(Eui48 >> 32), TxBuf);
+            len += MsgManager.Htonl(len, (uint)Eui48, TxBuf);
             len += MsgManager.BuildTlvHdr(len, 0x609, (ushort)(4 + FileName.Length), TxBuf);    //#define PRIME_TLV_MGMT_PRIME_FUP_FILE_NAME    0x609   /**< File name. Type: string (max 40 characters). */
             byte[] filenamecopy = Encoding.ASCII.GetBytes(FileName);
             Array.Copy(filenamecopy, 0, TxBuf, len, filenamecopy.Length);
@@ -761,7 +762,7 @@ namespace SelmeVia.Communication.Plc
 
                                     if (MsgManager.GetTlv(offs, RxBuf, LenTmp1, 0x615, ref Offss, ref Len) > 0)
                                     {
-                                        if (Offss == 2)
+                                        if (Offss == 4)
                                         {
                                             PageCount = MsgManager.Ntohl(Len, RxBuf);
                                         }
@@ -1744,7 +1745,7 @@ namespace SelmeVia.Communication.Plc
                 UplinkInterface.LogDebug("DLP-MGM Process lost meters monitor entered.");
                 foreach (SelmeVia.Communication.Plc.PrimeNode item in Table.NodeTable.ToList())
                 {
-                    if (item.Eui48 != UInt64.MaxValue && timestamp - item.Timestamp > 120 * TopologyCheckPeriod * 10000000)
+                    if (item.Eui48 != UInt64.MaxValue && timestamp - item.Timestamp > 120L * TopologyCheckPeriod * 10000000)
                     {
                         if (item.cl432Adr != 65535)
                         {
@@ -1940,6 +1941,7 @@ namespace SelmeVia.Communication.Plc
                         return;
                     }
                 }
+                Requests.FupUcRequest = false;
             }
 
             if (Requests.FupUcStatusRequest)

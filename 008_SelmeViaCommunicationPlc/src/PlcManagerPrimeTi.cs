@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Reflection;
 using System.Net.Sockets;
-using SelmeVia.Communication.Plc.SipProtocol.UPL;
 
 namespace SelmeVia.Communication.Plc
 {
@@ -528,6 +527,8 @@ namespace SelmeVia.Communication.Plc
             if (args.DriverDevice != null) Config.Plc.DriverDev = args.DriverDevice;
             if (args.DriverMAC != null) Config.Plc.DriverMac = args.DriverMAC;
             if (args.TopologyPeriod != 0) Config.Dlp.TopologyCheckPeriod = args.TopologyPeriod;
+            if (args.DriverMgmPort != 0) Config.Plc.MgmPort = (ushort)args.DriverMgmPort;
+            if (args.DriverDatPort != 0) Config.Plc.DatPort = (ushort)args.DriverDatPort;
 
             return true;
         }
@@ -786,7 +787,7 @@ namespace SelmeVia.Communication.Plc
 			// check if we are authenticated and whether we can send data to the EMeter
 			ret = Mgm.ReadyToSend(Requests.DataRequests[QueSlot].Adr);
 
-			if (ret == TxResult.OK)
+			if (ret == TxResult.DataOk)
 			{
 				// send command to PLC module
 				int res = Dat.DataRequest(Requests.DataRequests[QueSlot].Payload, Requests.DataRequests[QueSlot].Session, Requests.DataRequests[QueSlot].ReceivedPid);
@@ -796,7 +797,7 @@ namespace SelmeVia.Communication.Plc
 				if (res == Requests.DataRequests[QueSlot].Payload.length)
 				{
 					// Send Data request confirm
-					Uplink.DataConfirm(Requests.DataRequests[QueSlot].ReceivedPid, Requests.DataRequests[QueSlot].Payload.dsap, Requests.DataRequests[QueSlot].Payload.lsap, Requests.DataRequests[QueSlot].Payload.dadr, TxResult.success);
+					Uplink.DataConfirm(Requests.DataRequests[QueSlot].ReceivedPid, Requests.DataRequests[QueSlot].Payload.dsap, Requests.DataRequests[QueSlot].Payload.lsap, Requests.DataRequests[QueSlot].Payload.dadr, TxResult.DataSent);
 
 					Requests.DataRequests[QueSlot].Status = QueStatus.ST_OCCUPIED;  // wait for overall timeout or response
 					Requests.DataRequests[QueSlot].TimeStamp = DateTime.Now.Ticks;  // count waiting
@@ -831,14 +832,14 @@ namespace SelmeVia.Communication.Plc
                 temp.length = (ushort)(((0xff & buffer[4]) << 8) | (0xff & buffer[5]));
 
                 if (temp.length > 1024 || temp.length + 7 > buffer.Length)
-                    return TxResult.error_paramerr;
+                    return TxResult.InvlaidSize;
 
                 temp.con_class = buffer[6 + temp.length];
 
-                return TxResult.OK;
+                return TxResult.DataOk;
             }
             else
-                return TxResult.error_medium_busy;
+                return TxResult.QueBusy;
 
 			
 		}
@@ -944,7 +945,7 @@ namespace SelmeVia.Communication.Plc
 			// count.
 			Interlocked.Increment(ref requestsWithoutResponse);
 
-            if ((ret = Unwrap432DataReqHeader(Data, ref header)) != TxResult.OK)
+            if ((ret = Unwrap432DataReqHeader(Data, ref header)) != TxResult.DataOk)
             {
 				Uplink.DataConfirm(processID, header.dsap, header.lsap, header.dadr, ret);
             }
@@ -974,14 +975,14 @@ namespace SelmeVia.Communication.Plc
                             }
                             else
                             {
-                                Uplink.DataConfirm(processID, header.dsap, header.lsap, header.dadr, TxResult.error_paramerr);
+                                Uplink.DataConfirm(processID, header.dsap, header.lsap, header.dadr, TxResult.InvlaidSize);
                             }
                         }
                         else
                         {
                             Uplink.LogDebug("MINOR_ERR_LOG  DLP-QUE  Data request queue is not ready for sending");
 
-                            Uplink.DataConfirm(processID, header.dsap, header.lsap, header.dadr, TxResult.out_of_order);
+                            Uplink.DataConfirm(processID, header.dsap, header.lsap, header.dadr, TxResult.QueBusy);
                         }
                     }
                     finally
@@ -994,7 +995,7 @@ namespace SelmeVia.Communication.Plc
                     Uplink.LogDebug("mutex locked - cannot access DataRequest structures");
                     Uplink.LogInfo("DataReq - mutex locked - cannot access DataRequest structures");
 
-                    Uplink.DataConfirm(processID, header.dsap, header.lsap, header.dadr, TxResult.iface_busy);
+                    Uplink.DataConfirm(processID, header.dsap, header.lsap, header.dadr, TxResult.MutexBusy);
                 }
             }
         }

@@ -40,9 +40,10 @@ namespace SelmeVia.Communication.Plc
         }
         public PrimeNode GetNodeFromMeterId(byte[] ID, byte len)
         {
-            // Only the length and the first 13 bytes are compared. ID and every SerNum must hold
-            // at least 13 bytes, and two serials with equal length and equal first 13 bytes
-            // resolve to the first such node.
+            // Only the length and the first 13 bytes are compared; a shorter ID is padded with
+            // zeros as SerNum is. Two serials with equal length and equal first 13 bytes resolve
+            // to the first such node.
+            if (ID.Length < 17) Array.Resize(ref ID, 17);
             PrimeNode node = NodeTable.Find(x => x.serNrLen == len && x.SerNum[0] == ID[0] && x.SerNum[1] == ID[1]
                                                                     && x.SerNum[2] == ID[2] && x.SerNum[3] == ID[3] && x.SerNum[4] == ID[4]
                                                                     && x.SerNum[5] == ID[5] && x.SerNum[6] == ID[6] && x.SerNum[7] == ID[7]
@@ -553,9 +554,7 @@ namespace SelmeVia.Communication.Plc
 
                     if (node.serNrLen == 255) return null;
 
-                    // Decodes all 17 bytes, so the zero padding past serNrLen appears as NUL
-                    // characters in the result.
-                    return Encoding.ASCII.GetString(node.SerNum);
+                    return Encoding.ASCII.GetString(node.SerNum, 0, node.serNrLen);
                 }
             }
             finally

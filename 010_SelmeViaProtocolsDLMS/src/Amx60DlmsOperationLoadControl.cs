@@ -9,12 +9,12 @@ namespace SelmeVia.Protocols.DLMS
         /// @brief Default constructor
         /// </summary>
         public Amx60DlmsOperationLoadControl()
-            : this(new DlmsTypeStructure(
+            : this(new DlmsTypeStructure(new DlmsType[] {
                 new DlmsTypeDoubleLongUnsigned(),
                 new DlmsTypeBoolean(),
                 new DlmsTypeUnsigned(),
 				new DlmsTypeOctetString()
-			))
+			}))
         {
         }
 

@@ -393,8 +393,8 @@ namespace SelmeVia.Protocols.DLMS
 
             DlmsTypeArray captureObjects = new DlmsTypeArray(classIdField);
 
-            // The filter always targets object_list (attribute 2), whatever the class ids are.
-            return new DlmsSelectiveAccessParams(OBJECT_LIST_ATTR_ID, captureObjects);
+            // Selector 1 is class_list: only objects of the listed classes are returned.
+            return new DlmsSelectiveAccessParams(1, captureObjects);
         }
 
         public const sbyte METHOD_REPLY_TO_HLS_AUTHENTICATION = 1;

@@ -5,7 +5,7 @@ namespace SelmeVia.Protocols.DLMS
 {
     /// <summary>
     /// This is the short-name association, class 12. It holds the object list and the access rights
-    /// list, and both are addressed by base name plus 8 per attribute id.
+    /// list, and both are addressed by base name plus 8 per attribute id after the first.
     /// </summary>
     public class DlmsAssociationSN : DlmsObject
     {
@@ -165,11 +165,11 @@ namespace SelmeVia.Protocols.DLMS
             switch (id)
             {
                 case OBJECT_LIST_ATTR_ID:
-                    // For example, a base name of 0xFA00 gives 0xFA10 for object_list and 0xFA18
+                    // For example, a base name of 0xFA00 gives 0xFA08 for object_list and 0xFA10
                     // for access_rights_list.
-                    return new DlmsTypeLong((UInt16)(BaseName.Value + (8 * OBJECT_LIST_ATTR_ID)));
+                    return new DlmsTypeLong((UInt16)(BaseName.Value + (8 * (OBJECT_LIST_ATTR_ID - 1))));
                 case ACCESS_RIGHTS_LIST_ATTR_ID:
-                    return new DlmsTypeLong((UInt16)(BaseName.Value + (8 * ACCESS_RIGHTS_LIST_ATTR_ID)));
+                    return new DlmsTypeLong((UInt16)(BaseName.Value + (8 * (ACCESS_RIGHTS_LIST_ATTR_ID - 1))));
             }
             return base.GetAttributeVariableName(id);
         }
@@ -184,11 +184,11 @@ namespace SelmeVia.Protocols.DLMS
 
             switch (ln.Value)
             {
-                case 8 * OBJECT_LIST_ATTR_ID:
+                case 8 * (OBJECT_LIST_ATTR_ID - 1):
                     return OBJECT_LIST_ATTR_ID;
-                case 8 * ACCESS_RIGHTS_LIST_ATTR_ID:
+                case 8 * (ACCESS_RIGHTS_LIST_ATTR_ID - 1):
                     return ACCESS_RIGHTS_LIST_ATTR_ID;
-                case 8 * 4:
+                case 8 * 3:
                     return 4;
             }
 

@@ -42,7 +42,7 @@ namespace SelmeVia.Protocols.DLMS
                 authData.Add(apdu);
 
             ByteBuffer tag;
-            ByteBuffer ciphertext = encryptAesGcm(plainText, authData, (Settings.CipheringType == CipheringType.Global) ? Settings.EKglobal : Settings.EKdedicated, FrameCounter, Settings.SecuritySuiteId, Settings.ClientSysTitleHex, out tag);
+            ByteBuffer ciphertext = encryptAesGcm(plainText, authData, (Settings.CipheringType == CipheringType.WithGlobalKey) ? Settings.EKglobal : Settings.EKdedicated, FrameCounter, Settings.SecuritySuiteId, Settings.ClientSysTitleHex, out tag);
 
             ByteBuffer protectedApdu = encrypt ? ciphertext : apdu;
             if (authentize)
@@ -70,7 +70,7 @@ namespace SelmeVia.Protocols.DLMS
                 ByteBuffer computedTag = calculateGmacTag(
                     (ByteBuffer)securityHeader.SCField + (ByteBuffer)Settings.AK + plainData, 
                     securityHeader.FrameCounter, 
-                    Settings.ServerSysTitle);
+                    Settings.ServerSysTitle, DlmsFrameTags.IsDedicated(tag) ? Settings.EKdedicated : Settings.EKglobal);
                 if (text.GetRange(plainData.Count).AsHexStringLSB != computedTag.AsHexStringLSB)
                     throw new DlmsException(DlmsExceptionKind.InvalidResponse, "");
 
@@ -97,10 +97,10 @@ namespace SelmeVia.Protocols.DLMS
         }
 
 
-        private ByteBuffer calculateGmacTag(ByteBuffer authData, FrameCounter frameCounter, ByteBuffer sysTitle)
+        private ByteBuffer calculateGmacTag(ByteBuffer authData, FrameCounter frameCounter, ByteBuffer sysTitle, ByteBuffer key = null)
         {
             ByteBuffer tag;
-            encryptAesGcm(new ByteBuffer(), authData, Settings.EKglobal, frameCounter, Settings.SecuritySuiteId, sysTitle, out tag);
+            encryptAesGcm(new ByteBuffer(), authData, key ?? Settings.EKglobal, frameCounter, Settings.SecuritySuiteId, sysTitle, out tag);
             return tag;
         }
 
@@ -132,6 +132,13 @@ namespace SelmeVia.Protocols.DLMS
             byte[] tag = (byte[])cipheredApdu.GetRange(plaintext.Length, DLMS_TAG_LENGTH);
 
             byte[] iv = (byte[])createIv(sysTitle, fc);
+            // Without a tag to check, GCM is counter mode whose first counter after the IV is 2.
+            if (ignoreFalseAuthentizationTag)
+            {
+                IBufferedCipher ctr = Org.BouncyCastle.Security.CipherUtilities.GetCipher("AES/CTR/NoPadding");
+                ctr.Init(false, new ParametersWithIV(new KeyParameter(ek), (ByteBuffer)iv + new byte[] { 0, 0, 0, 2 }));
+                return ctr.DoFinal(tmp);
+            }
             try
             {
                 using (AesGcm aesGcm = new AesGcm(ek, DLMS_TAG_LENGTH))
@@ -170,35 +177,35 @@ namespace SelmeVia.Protocols.DLMS
 
             switch (tag)
             {
-                case DlmsFrameTags.GET_REQUEST:
+                case DlmsFrameTags.GET_REQ:
                     encrypt = Settings.EncryptRequest;
                     authentize = Settings.AuthentizeRequest;
-                    return (Settings.CipheringType == CipheringType.Global) ? DlmsFrameTags.GlobalGetRequest : DlmsFrameTags.DedicatedGetRequest;
+                    return (Settings.CipheringType == CipheringType.WithGlobalKey) ? DlmsFrameTags.GLO_GET_REQ : DlmsFrameTags.DED_GET_REQ;
 
-                case DlmsFrameTags.SET_REQUEST:
+                case DlmsFrameTags.SET_REQ:
                     encrypt = Settings.EncryptRequest;
                     authentize = Settings.AuthentizeRequest;
-                    return (Settings.CipheringType == CipheringType.Global) ? DlmsFrameTags.GlobalSetRequest : DlmsFrameTags.DedicatedSetRequest;
+                    return (Settings.CipheringType == CipheringType.WithGlobalKey) ? DlmsFrameTags.GLO_SET_REQ : DlmsFrameTags.DED_SET_REQ;
 
-                case DlmsFrameTags.ACTION_REQUEST:
+                case DlmsFrameTags.ACTION_REQ:
                     encrypt = Settings.EncryptRequest;
                     authentize = Settings.AuthentizeRequest;
-                    return (Settings.CipheringType == CipheringType.Global) ? DlmsFrameTags.GlobalActionRequest : DlmsFrameTags.DedicatedActionRequest;
+                    return (Settings.CipheringType == CipheringType.WithGlobalKey) ? DlmsFrameTags.GLO_ACTION_REQ : DlmsFrameTags.DED_ACTION_REQ;
 
                 case 0xC2:
                     encrypt = Settings.EncryptRequest;
                     authentize = Settings.AuthentizeRequest;
-                    return (Settings.CipheringType == CipheringType.Global) ? (byte)0xCA : (byte)0xD2;
+                    return (Settings.CipheringType == CipheringType.WithGlobalKey) ? (byte)0xCA : (byte)0xD2;
 
-                case DlmsFrameTags.INITIATE_REQUEST:
+                case DlmsFrameTags.INITITATE_REQ:
                     encrypt = Settings.EncryptRequest;
                     authentize = Settings.AuthentizeRequest;
-                    return (Settings.CipheringType == CipheringType.Global) ? DlmsFrameTags.GlobalInitiateRequest : DlmsFrameTags.DedicatedInitiateRequest;
+                    return (Settings.CipheringType == CipheringType.WithGlobalKey) ? DlmsFrameTags.GLO_INITIATE_REQ : DlmsFrameTags.DED_INITIATE_REQ;
 
-                case DlmsFrameTags.GET_RESPONSE:
+                case DlmsFrameTags.GET_RESP:
                     encrypt = Settings.EncryptResponse;
                     authentize = Settings.AuthentizeResponse;
-                    return (Settings.CipheringType == CipheringType.Global) ? DlmsFrameTags.GlobalGetResponse : DlmsFrameTags.DedicatedGetResponse;
+                    return (Settings.CipheringType == CipheringType.WithGlobalKey) ? DlmsFrameTags.GLO_GET_RESP : DlmsFrameTags.DED_GET_RESP;
             }
 
             encrypt = false;
@@ -367,7 +374,7 @@ namespace SelmeVia.Protocols.DLMS
             if (newKek != null && newKek.Count > 0)
                 keyList.Add(wrapKey(DlmsKeyId.WrapperKeyEncryptionKey, newKek, wrapEngine));
 
-            return new DlmsTypeKeyTransferDataArray(keyList.ToArray());
+            return new DlmsTypeKeyTransferDataArray(new DlmsTypeArray(keyList.ToArray()));
         }
 
         private static DlmsTypeKeyTransferData wrapKey(byte keyId, byte[] plainKey, IWrapper wrapper)

@@ -1,4 +1,3 @@
-using SelmeVia.Protocols.OMessenger;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -133,15 +132,15 @@ namespace SelmeVia.Protocols.DLMS
         {
             var buff = createApplicationContextNameFiled(appContextId);
 
-            // With no security, the AARQ holds only the application context name and user
-            // information.
+            // With no security, the AARQ holds only the application context name, the
+            // calling-AP-title when ciphering is used, and user information.
+            // Add calling-AP-title.
+            if (security.DataAccessSecurityLevel >= DlmsSecurityType.HighLevelSecurityGMAC || security.EncryptRequest || security.EncryptResponse || security.AuthentizeRequest || security.AuthentizeResponse)
+            {
+                buff.Add(createCallingApTitle(security.ClientSysTitleHex));
+            }
             if (security.DataAccessSecurityLevel != DlmsSecurityType.None)
             {
-                // Add calling-AP-title.
-                if (security.DataAccessSecurityLevel >= DlmsSecurityType.HighLevelSecurityGMAC || security.EncryptRequest || security.EncryptResponse || security.AuthentizeRequest || security.AuthentizeResponse)
-                {
-                    buff.Add(createCallingApTitle(security.ClientSysTitleHex));
-                }
                 // The client signing certificate is sent only for ECDSA when certificate exchange
                 // is enabled.
                 if (security.DataAccessSecurityLevel == DlmsSecurityType.HighLevelSecurityECDSA && security.ExchangeCertificates)
@@ -362,11 +361,13 @@ namespace SelmeVia.Protocols.DLMS
         {
             //choice = 05
             //length = 01
+            //block-number-access = 05
             //blockNumber = 02 bytes            
             var buff = new ByteBuffer();
             buff.Add(0x05);
             // The list always holds exactly one block number.
             buff.Add(BerEncoding.CreateVariableLength(1));            
+            buff.Add(0x05);
             // The block number is written big-endian in two bytes, high byte first. For example,
             // 258 is written as 01 02.
             buff.Add((byte)(blockNumber>>8));
@@ -2580,7 +2581,12 @@ namespace SelmeVia.Protocols.DLMS
 
             //Parse date and time.
             DlmsType dt;
-            GetNextDataWithTag(rawData, ref index, out dt, null);
+            // Meters send the date-time as an untagged octet string (its length 12 first); a
+            // tagged octet string or null-data is read with its tag.
+            if (index < rawData.Count && rawData[index] == 0x0C)
+                getNextData(rawData, ref index, 0x09, out dt, null);
+            else
+                GetNextDataWithTag(rawData, ref index, out dt, null);
             // A null time means the meter sent no timestamp, and the local current time is used
             // instead. An octet-string time is interpreted as a date-time.
             if (dt is DlmsTypeNull)

@@ -440,6 +440,6 @@ namespace SelmeVia.Protocols.DLMS
         }
 
         private static string rsValueNotRead { get {return rm.GetString("ValueNotRead");} }
-        private static System.Resources.ResourceManager rm = new SelmeVia.Resources.CompactResourceManager(typeof(DlmsData));
+        private static System.Resources.ResourceManager rm = new SelmeVia.CompactResourceManager(typeof(DlmsData));
     }
 }

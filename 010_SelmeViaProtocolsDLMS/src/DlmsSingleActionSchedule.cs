@@ -147,7 +147,7 @@ namespace SelmeVia.Protocols.DLMS {
 
 		private static string rsValueNotRead { get { return rm.GetString("ValueNotRead"); } }
 
-		private static ResourceManager rm = new Compact.Resources.CompactResourceManager(typeof(DlmsData));
+		private static ResourceManager rm = new SelmeVia.CompactResourceManager(typeof(DlmsData));
 
 	}
 }

@@ -2,7 +2,7 @@ using System.Data.Common;
 using System.Text;
 using System.Xml.Serialization;
 using System.Resources;
-using Compact.Resources;
+using SelmeVia;
 
 namespace SelmeVia.Protocols.DLMS {
 	/// <summary>

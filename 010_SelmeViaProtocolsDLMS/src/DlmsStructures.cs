@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.Xml.Serialization;
 using SelmeVia.Protocols;
-using SelmeVia.Protocols.Ber;
 
 namespace SelmeVia.Protocols.DLMS
 {

@@ -28,10 +28,10 @@ namespace SelmeVia.Protocols.DLMS
         /// @brief Default constructor
         /// </summary>
         public DlmsTypeAccountModeAndStatus()
-            : this(new DlmsTypeStructure(
+            : this(new DlmsTypeStructure(new DlmsType[] {
                 new DlmsTypeEnum(),
                 new DlmsTypeEnum()
-                ))
+                }))
         {
         }
 

@@ -1,5 +1,4 @@
 using System;
-using DUtils;
 
 namespace SelmeVia.Protocols.DLMS
 {

@@ -8,13 +8,13 @@ namespace SelmeVia.Protocols.DLMS
     public class DlmsTypeActionSpecification : DlmsTypeStructure
     {
         public DlmsTypeActionSpecification()
-            : this(new DlmsTypeStructure(
+            : this(new DlmsTypeStructure(new DlmsType[] {
                 new DlmsTypeEnum(),
                 new DlmsTypeLongUnsigned(),
                 new DlmsTypeOctetString(),
                 new DlmsTypeInteger(),
                 new DlmsTypeOctetString()
-                ))
+                }))
         {
         }
 

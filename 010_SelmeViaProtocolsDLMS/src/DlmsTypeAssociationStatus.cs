@@ -1,4 +1,3 @@
-using DUtils;
 
 namespace SelmeVia.Protocols.DLMS
 {

@@ -27,7 +27,8 @@ namespace SelmeVia.Protocols.DLMS
                 throw new DlmsException(DlmsExceptionKind.InvalidDataFormat, $"{nameof(DlmsTypeAutoAnswerAllowedCaller)}: Invalid count in items in Source, expecting {NUM_ITEMS}.");
 
             ParseSourceItem<DlmsTypeOctetString>(source, 0, nameof(CallerId), nameof(DlmsTypeAutoAnswerAllowedCaller));
-            ParseSourceItem<DlmsTypeAllowedCallerCallType>(source, 1, nameof(CallType), nameof(DlmsTypeAutoAnswerAllowedCaller));
+            ParseSourceItem<DlmsTypeEnum>(source, 1, nameof(CallType), nameof(DlmsTypeAutoAnswerAllowedCaller));
+            values[1] = new DlmsTypeAllowedCallerCallType(((DlmsTypeEnum)values[1]).Value);
         }
 
         public override string ValueAsString

@@ -18,8 +18,8 @@ namespace SelmeVia.Protocols.DLMS
         {
             switch (typeTag)
             {
-                case DlmsType.TAG_ARRAY:
-                case DlmsType.TAG_STRUCTURE:
+                case DlmsTypeArray.TYPE_ID:
+                case DlmsTypeStructure.TYPE_ID:
                     break;
                 default:
                     throw new DlmsException(
@@ -91,18 +91,18 @@ namespace SelmeVia.Protocols.DLMS
         {
             switch (TypeTag)
             {
-                case DlmsType.TAG_ARRAY:
-                case DlmsType.TAG_STRUCTURE:
+                case DlmsTypeArray.TYPE_ID:
+                case DlmsTypeStructure.TYPE_ID:
                     
-                    // The index is advanced before the read, so the first call returns the second
-                    // child, and after the last child it wraps around to the first. With 3
-                    // children, calls return children 1, 2, 0, 1 and so on. Simple types always
-                    // return their own tag.
+                    // The child is read before the index advances, so with 3 children calls
+                    // return children 0, 1, 2, 0 and so on. Simple types always return their own
+                    // tag.
+                    byte tag = ComplexTypeDescriptos[currentComplexDescriptorIndex].TypeTag;
                     this.currentComplexDescriptorIndex++;
                     if (this.currentComplexDescriptorIndex == ComplexTypeDescriptos.Length)
                         this.currentComplexDescriptorIndex = 0;
 
-                    return ComplexTypeDescriptos[currentComplexDescriptorIndex].TypeTag;
+                    return tag;
             }
 
             return TypeTag;

@@ -87,7 +87,7 @@ namespace SelmeVia.Protocols.DLMS
         {
             // A new time object is built from the stored octets on every read; changes to it are
             // not written back.
-            get { return new DlmsTypeTime((DlmsTypeOctetString)values[0]); }
+            get { return new DlmsTypeTime(((DlmsTypeSimple)values[0]).ValueAsRawData); }
             // The setter stores the typed object itself, while the structure constructor stores
             // octet strings, so values[0] can hold either type.
             set { values[0] = value; }
@@ -103,7 +103,7 @@ namespace SelmeVia.Protocols.DLMS
         public DlmsTypeDate Date
         {
             // Same as Time: every read creates a new date object from the octets in values[1].
-            get { return new DlmsTypeDate((DlmsTypeOctetString)values[1]); }
+            get { return new DlmsTypeDate(((DlmsTypeSimple)values[1]).ValueAsRawData); }
             set { values[1] = value; }
         }
     }

@@ -42,14 +42,12 @@ namespace SelmeVia.Protocols.DLMS
 		/// Get DlmsTypeIpcpOptionsArray item.
 		/// </summary>
 		/// <param name="index">Item index.</param>
-		/// <returns><see cref="DlmsTypeIpcpOptionsArray"/>.</returns>
-		public DlmsTypeIpcpOptionsArray this[int index]
+		/// <returns><see cref="DlmsTypeIpcpOption"/>.</returns>
+		public DlmsTypeIpcpOption this[int index]
 		{
 			get
 			{
-				// The stored items are DlmsTypeIpcpOption values, and the cast here is to
-				// DlmsTypeIpcpOptionsArray.
-				return (DlmsTypeIpcpOptionsArray)this.ValueAsArray[index];
+				return (DlmsTypeIpcpOption)this.ValueAsArray[index];
 			}
 		}
 	}

@@ -71,7 +71,7 @@ namespace SelmeVia.Protocols.DLMS
                 result.Add(wrapKey(3, newKek, w));
 
             // If all keys are null, the result is an empty array.
-            return new DlmsTypeKeyTransferDataArray(result.ToArray());
+            return new DlmsTypeKeyTransferDataArray(new DlmsTypeArray(result.ToArray()));
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using SelmeVia.Utils;
 using System;
 using System.Linq;
 

@@ -82,7 +82,7 @@ namespace SelmeVia.Protocols.Flag1
 					"One", cancelToken);
 
 			Communicator.ByteDisplayModes oldByteDisplayMode = Com.ByteDisplayMode;
-			Com.ByteDisplayMode = Communicator.ByteDisplayModes.Block;
+			Com.ByteDisplayMode = Communicator.ByteDisplayModes.Chars;
 			// Silence during wakeup is expected, so a missing reply must not be treated as an
 			// error here.
 			Com.IgnoreNoResponse = true;
@@ -172,7 +172,7 @@ namespace SelmeVia.Protocols.Flag1
 					mode = FlagIdentification.GetFlagMode((char)buf[4]);
 
 				// Mode A
-				if (mode == FlagMode.ModeA)
+				if (mode == FlagMode.A)
 				{
 					showStatus(rsDetectedModeA);
 					// dating
@@ -193,7 +193,7 @@ namespace SelmeVia.Protocols.Flag1
 					}
 				}
 				// Mode B
-				else if (mode == FlagMode.ModeB)
+				else if (mode == FlagMode.B)
 				{
 					showStatus(rsDetectedModeB);
 					data.Clear();
@@ -203,19 +203,19 @@ namespace SelmeVia.Protocols.Flag1
 					Com.WaitForWithoutSend(data, cancelToken);
 				}
 				// Mode C
-				else if (mode == FlagMode.ModeC)
+				else if (mode == FlagMode.C)
 				{
 					showStatus(rsDetectedModeC);
 					// An operational baud rate passed in by the caller overrides the one the meter
 					// offers.
-					if (operBaudRate == OperBaudRate.Undefinded)
+					if (operBaudRate == OperBaudRate.ByMeterReply)
 						operBaudRate = FlagIdentification.GetOperBaudRate((char)buf[4]);
 					data = FlagFrame.ACK(operBaudRate, customReadingIdentificationModeC);
 					// The baud rate is changed only after the ACK has been sent at the old rate,
 					// and only when it differs from the starting rate.
 					sendWithWaitAndChangeBaudrate(data, waitForEndOfReadout, (int)operBaudRate, operBaudRate != (OperBaudRate)startingBaudRate, cancelToken);
 				}
-				else if ((int)mode == (int)FlagMode.ModeE)
+				else if ((int)mode == (int)FlagMode.E)
 				{
 					showStatus(rsChosenModeE);
 
@@ -225,7 +225,7 @@ namespace SelmeVia.Protocols.Flag1
 					if (idx == -1 || (data.Count > (idx + 1) && data[idx + 1] != 0x32 && data[idx + 1] != 0x40) )
 						throw new FlagException(rsModeENotSupported);
 
-					if (operBaudRate == OperBaudRate.Undefinded)
+					if (operBaudRate == OperBaudRate.ByMeterReply)
 						operBaudRate = FlagIdentification.GetOperBaudRate((char)buf[4]);
 					ByteBuffer ack = FlagFrame.HdlcRequest(operBaudRate);
 
@@ -254,7 +254,7 @@ namespace SelmeVia.Protocols.Flag1
 					changeComParams(null, "None", 8, null, cancelToken);
 				}
 
-				if (mode != FlagMode.ModeE)
+				if (mode != FlagMode.E)
 				{
 					pos = data.IndexOf(FlagFrame.bReadoutTerminator);
 					// pos2 points just past the character after the terminator, the BCC. If no
@@ -265,7 +265,7 @@ namespace SelmeVia.Protocols.Flag1
 					if (rawData != null)
 						rawData.Add(data);
 					if (!IgnoreBCC && !FlagFrame.CheckBCC(data))
-						throw new FlagException(FlagExceptionKind.BadChecksum, rsInvalidBCC);
+						throw new FlagException(FlagExceptionKind.InvalidBCC, rsInvalidBCC);
 
 					// The terminator and BCC are stripped before parsing, so GetCounters sees only
 					// the data block.
@@ -325,7 +325,7 @@ namespace SelmeVia.Protocols.Flag1
 
 			showStatus(rsSwitchToProgramLoop);
 
-			if (aOperBaudRate == OperBaudRate.Undefinded)
+			if (aOperBaudRate == OperBaudRate.ByMeterReply)
 				aOperBaudRate = FlagIdentification.GetOperBaudRate((char)buf[4]);
 			// The second ACK argument selects programming mode instead of data readout.
 			data = FlagFrame.ACK(aOperBaudRate, true);
@@ -363,9 +363,9 @@ namespace SelmeVia.Protocols.Flag1
 		public bool SendCommand(string aCommand, CancellationToken cancelToken)
 		{
 			ByteBuffer answer = new ByteBuffer();
-			answer.Add(FlagFrame.SOH);
+			answer.Add(FlagFrame.bSOH);
 			answer.Add(aCommand);
-			answer.Add(FlagFrame.ETX);
+			answer.Add(FlagFrame.bETX);
 			answer.Add(FlagFrame.GetBCC(answer));
 
 			Com.WaitForByte(answer, new byte[] { 6, 0x15 }, cancelToken);
@@ -376,11 +376,11 @@ namespace SelmeVia.Protocols.Flag1
 		public bool SendCommand(string aCommand, string aData, CancellationToken cancelToken)
 		{
 			ByteBuffer answer = new ByteBuffer();
-			answer.Add(FlagFrame.SOH);
+			answer.Add(FlagFrame.bSOH);
 			answer.Add(aCommand);
-			answer.Add(FlagFrame.STX);
+			answer.Add(FlagFrame.bSTX);
 			answer.Add(aData);
-			answer.Add(FlagFrame.ETX);
+			answer.Add(FlagFrame.bETX);
 			answer.Add(FlagFrame.GetBCC(answer));
 			Com.WaitForByte(answer, new byte[] { 6, 0x15 }, cancelToken);
 			return answer.IndexOf(6) >= 0;
@@ -408,8 +408,8 @@ namespace SelmeVia.Protocols.Flag1
 						Com.WaitFor(data, FlagFrame.IsCompleteDataMessage, cancelToken);
 
 						int j = 0;
-						while (j < data.Count && data[j] != FlagFrame.STX) j++;
-						lstDataSet.AddRange(FlagFrame.ParseDataMessage(data, ref j, ref dataComplete));
+						while (j < data.Count && data[j] != FlagFrame.bSTX) j++;
+						lstDataSet.AddRange(FlagFrame.ParseDataMessage(data, ref j, out dataComplete));
 						data.Clear();
 					}
 				}
@@ -473,7 +473,7 @@ namespace SelmeVia.Protocols.Flag1
 				cancelToken.ThrowIfCancellationRequested();
 				try
 				{
-					FlagMode mode = FlagMode.ModeE;
+					FlagMode mode = FlagMode.E;
 					ArrayList counterList = new ArrayList();
 					ByteBuffer rawData = new ByteBuffer();
 					ReadMeter(address, startingBaudRate, ref mode, ref operBaudRate, out identification, counterList, rawData, cancelToken);

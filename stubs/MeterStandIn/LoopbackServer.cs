@@ -23,20 +23,22 @@ namespace MeterStandIn
 
 		protected void Start()
 		{
-			Task.Run(async () =>
+			// Dedicated threads for accepting and for each connection: Serve blocks on reads, and
+			// pool threads come late while many tests wait at once.
+			new Thread(() =>
 			{
 				while (!stop.IsCancellationRequested)
 				{
 					TcpClient client;
 					try
 					{
-						client = await listener.AcceptTcpClientAsync(stop.Token);
+						client = listener.AcceptTcpClient();
 					}
 					catch
 					{
 						return;
 					}
-					_ = Task.Run(() =>
+					new Thread(() =>
 					{
 						using (client)
 						{
@@ -48,9 +50,9 @@ namespace MeterStandIn
 							{
 							}
 						}
-					});
+					}) { IsBackground = true }.Start();
 				}
-			});
+			}) { IsBackground = true }.Start();
 		}
 
 		/// <summary>Talks to one connected client until it leaves.</summary>
