@@ -9,7 +9,7 @@ namespace SelmeVia.Communication
 		/// InternalError is 6 and ChannelIsNotAccesible is 9; inserting or reordering members
 		/// shifts those values.
 		/// </summary>
-		public enum ComExceptionKind { Unknown, TimeoutWithoutData, TimeoutWithData, CanNotOpenChannel, NoFileFound = 7, CanNotCloseChannel = 5, InternalError, MaxConnectionAttemptsReached = 8, ChannelIsNotAccesible, AuthenticationFailure, ErrorChangingSerialParams, Forbidden, NotFound, BadRequest, TemporaryServerError, PermanentServerError };
+		public enum ComExceptionKind { Unknown, TimeoutWithoutData, TimeoutWithData, CanNotOpenChannel, NoFileFound = 7, CanNotCloseChannel = 5, InternalError, MaxConnectionAttemptsReached = 8, ChannelIsNotAccesible, AuthenticationFailure, ErrorChangingSerialParams, Forbidden, NotFound, BadRequest, TemporaryServerError, PermanentServerError, WrongReceivedData, ReceivedZeroBytes };
 		/// <summary>
 		/// Both timeout kinds count, whether or not any data arrived before the timeout.
 		/// </summary>

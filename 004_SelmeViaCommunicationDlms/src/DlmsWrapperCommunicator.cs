@@ -96,7 +96,7 @@ namespace SelmeVia.Communication.Dlms
                             // ignore EventNotificationRequests
                             if (DlmsFrameWrapper.IsEventNotificationRequest(transportData))
                                 continue;
-                            received = DlmsFrameWrapper.UnWrap01(transportData, ref dps, ref sps);
+                            received = DlmsFrameWrapper.UnWrap01(transportData, out dps, out sps);
                             break;
                         }
                         // A wait that returns without an exception ends the retry loop, whether or
@@ -119,8 +119,8 @@ namespace SelmeVia.Communication.Dlms
                     }
                     catch (ComException e)
                     {
-                        if (((e.Kind == ComException.ComExceptionKind.TimeoutExpired) ||
-                            (e.Kind == ComException.ComExceptionKind.RemoteDisconnected)) ||
+                        if ((e.TimedOut ||
+                            (e.Kind == ComException.ComExceptionKind.ChannelIsNotAccesible)) ||
                             (e.Kind == ComException.ComExceptionKind.ReceivedZeroBytes))
                         {
                             // Only timeouts, remote disconnects and zero-byte reads are repeated.

@@ -214,7 +214,7 @@ namespace SelmeVia.Communication.Plc
             // A malformed reply is retried like a timeout; only the last attempt turns it into a
             // data error.
             if (i == MaxNumberOfRepeats)
-              RaiseComException(e.Message, ComException.ComExceptionKind.MBusDataError, e);
+              RaiseComException(e.Message, ComException.ComExceptionKind.WrongReceivedData, e);
             continue;
           }
           catch (OperationCanceledException)
@@ -223,7 +223,7 @@ namespace SelmeVia.Communication.Plc
           }
           catch (ComException e)
           {
-            if (e.Kind == ComException.ComExceptionKind.TimeOut || e.Kind == ComException.ComExceptionKind.NoData)
+            if (e.Kind == ComException.ComExceptionKind.TimeoutWithData || e.Kind == ComException.ComExceptionKind.TimeoutWithoutData)
             {
               // A timeout on the very first request is rethrown at once unless RepeatFirstRequest
               // is set, so an unreachable meter fails fast instead of waiting through every retry.

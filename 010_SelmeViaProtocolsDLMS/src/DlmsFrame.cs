@@ -1006,7 +1006,7 @@ namespace SelmeVia.Protocols.DLMS
             //    IMPLICIT SEQUENCE
             //	{	CHOICE
             //type action-request-with-first-pblock
-            // [2]
+            // [4]
             //		    IMPLICIT SEQUENCE
             //			{	Invoke ID and Priority,
             //			cosem-method-descriptor,
@@ -1021,7 +1021,7 @@ namespace SelmeVia.Protocols.DLMS
             //}
             var buff = new ByteBuffer();
             buff.Add(0xC3);
-            buff.Add(0x02);
+            buff.Add(0x04);
             buff.Add(invokeIdAndPriority);
             buff.Add(method.MethodDescriptor.Create());
             // The first pblock is always numbered 1.
@@ -1053,7 +1053,7 @@ namespace SelmeVia.Protocols.DLMS
             buff.Add(invokeIdAndPriority);
             buff.Add(BerEncoding.CreateVariableLength(methodDescriptors.Length));
             foreach (var method in methodDescriptors)
-                buff.Add(method.Create());
+                buff.Add(method.MethodDescriptor.Create());
             // The methods are listed before the first block.
             buff.Add(Create_BlockSA(1, lastBlock, rawDataLoad));
             return buff;

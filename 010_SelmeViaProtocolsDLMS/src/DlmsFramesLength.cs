@@ -105,7 +105,7 @@ namespace SelmeVia.Protocols.DLMS
 
         public static int LenghtOfActionReqWithFirstPbBlock(CosemMethodDecsriptorWithParamters method, int rawDataLoadLength, bool ciphered, bool authentized)
         {
-            int len = 3 + method.GetSizeInBytes() + LengthOfDatablockSA(rawDataLoadLength);
+            int len = 3 + method.MethodDescriptor.GetSizeInBytes() + LengthOfDatablockSA(rawDataLoadLength);
 
             return GetProtectedDataLength(len, ciphered, authentized);
         }
@@ -115,7 +115,7 @@ namespace SelmeVia.Protocols.DLMS
             int len = 3 + Frame.CreateVariableLengthSize(methods.Count);
 
             foreach (CosemMethodDecsriptorWithParamters method in methods)
-                len += method.GetSizeInBytes();
+                len += method.MethodDescriptor.GetSizeInBytes();
 
             len += LengthOfDatablockSA(rawDataLoadLength);
 

@@ -1,7 +1,6 @@
 namespace SelmeVia.Protocols.DLMS
 {
     using SelmeVia.Communication;
-    using SelmeVia.Frames.DLMS;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -150,12 +149,12 @@ namespace SelmeVia.Protocols.DLMS
 
             // For HLS, the client answers the meter's challenge by calling
             // reply_to_hls_authentication on the current association object, 0.0.40.0.0.255.
-            if (SecuritySettings.DataAccessSecurityLevel >= DlmsAuthentication.HIGH)
+            if (SecuritySettings.DataAccessSecurityLevel >= DlmsSecurityType.HighLevelSecurity)
             {
                 // Broadcast is stored in the settings because doGetRequest and the set and action
                 // paths read it from there when they build invoke-id-and-priority.
                 SecuritySettings.Broadcast = broadcast;
-                DlmsMethodInfo mi = new DlmsMethodInfo(DlmsAssociationLN.reply_to_hls_authentication, "reply_to_hls_authentication", new DlmsTypeOctetString(dataSecurity.GetHlsMethodParameter()));
+                DlmsMethodInfo mi = new DlmsMethodInfo(DlmsAssociationLN.METHOD_REPLY_TO_HLS_AUTHENTICATION, "reply_to_hls_authentication", new DlmsTypeOctetString(dataSecurity.GetHlsMethodParameter()));
                 DlmsAssociationLN association = new DlmsAssociationLN(new DlmsTypeOctetString(DlmsTypeOctetString.ParseValueObis(CURRENT_ASSOCIATION_OBIS_CODE)));
                 DlmsActionResponse result = null;
                 try
@@ -331,13 +330,13 @@ namespace SelmeVia.Protocols.DLMS
             if (currentReferencing == DlmsReferencingType.SHORT_NAME)
             {
                 readAttributesSN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsData.value, obj.GetAttributeName(DlmsData.value)),
+                new DlmsAttributeInfo(DlmsData.VALUE_ATTR_ID, obj.GetAttributeName(DlmsData.VALUE_ATTR_ID)),
             }, nextDataParsed, cancellationToken, ignoreDataResultError);
             }
             else
             {
                 readAttributesLN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsData.value, obj.GetAttributeName(DlmsData.value)),
+                new DlmsAttributeInfo(DlmsData.VALUE_ATTR_ID, obj.GetAttributeName(DlmsData.VALUE_ATTR_ID)),
             }, nextDataParsed, cancellationToken, ignoreDataResultError);
             }
 
@@ -353,17 +352,17 @@ namespace SelmeVia.Protocols.DLMS
             if (currentReferencing == DlmsReferencingType.SHORT_NAME)
             {
                 readAttributesSN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsExtendedRegister.value,  obj.GetAttributeName(DlmsExtendedRegister.value)),
-                new DlmsAttributeInfo(DlmsExtendedRegister.statusValue, obj.GetAttributeName(DlmsExtendedRegister.statusValue)),
-                new DlmsAttributeInfo(DlmsExtendedRegister.captureTime, obj.GetAttributeName(DlmsExtendedRegister.captureTime)),
+                new DlmsAttributeInfo(DlmsExtendedRegister.VALUE_ATTR_ID,  obj.GetAttributeName(DlmsExtendedRegister.VALUE_ATTR_ID)),
+                new DlmsAttributeInfo(DlmsExtendedRegister.STATUS_ATTR_ID, obj.GetAttributeName(DlmsExtendedRegister.STATUS_ATTR_ID)),
+                new DlmsAttributeInfo(DlmsExtendedRegister.CAPTURE_TIME_ATTR_ID, obj.GetAttributeName(DlmsExtendedRegister.CAPTURE_TIME_ATTR_ID)),
             }, nextDataParsed, cancellationToken, ignoreDataResultError);
             }
             else
             {
                 readAttributesLN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsExtendedRegister.value, obj.GetAttributeName(DlmsExtendedRegister.value)),
-                new DlmsAttributeInfo(DlmsExtendedRegister.statusValue, obj.GetAttributeName(DlmsExtendedRegister.statusValue)),
-                new DlmsAttributeInfo(DlmsExtendedRegister.captureTime, obj.GetAttributeName(DlmsExtendedRegister.captureTime)),
+                new DlmsAttributeInfo(DlmsExtendedRegister.VALUE_ATTR_ID, obj.GetAttributeName(DlmsExtendedRegister.VALUE_ATTR_ID)),
+                new DlmsAttributeInfo(DlmsExtendedRegister.STATUS_ATTR_ID, obj.GetAttributeName(DlmsExtendedRegister.STATUS_ATTR_ID)),
+                new DlmsAttributeInfo(DlmsExtendedRegister.CAPTURE_TIME_ATTR_ID, obj.GetAttributeName(DlmsExtendedRegister.CAPTURE_TIME_ATTR_ID)),
             }, nextDataParsed, cancellationToken, ignoreDataResultError);
             }
 
@@ -379,13 +378,13 @@ namespace SelmeVia.Protocols.DLMS
             if (currentReferencing == DlmsReferencingType.SHORT_NAME)
             {
                 readAttributesSN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsClock.time,  obj.GetAttributeName(DlmsClock.time)),
+                new DlmsAttributeInfo(DlmsClock.TIME_ATTR_ID,  obj.GetAttributeName(DlmsClock.TIME_ATTR_ID)),
             }, nextDataParsed, cancellationToken, ignoreDataResultError);
             }
             else
             {
                 readAttributesLN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsClock.time, obj.GetAttributeName(DlmsClock.time)),
+                new DlmsAttributeInfo(DlmsClock.TIME_ATTR_ID, obj.GetAttributeName(DlmsClock.TIME_ATTR_ID)),
             }, nextDataParsed, cancellationToken, ignoreDataResultError);
             }
 
@@ -401,13 +400,13 @@ namespace SelmeVia.Protocols.DLMS
             if (currentReferencing == DlmsReferencingType.SHORT_NAME)
             {
                 readAttributesSN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsDisconnectControl.outputState,  obj.GetAttributeName(DlmsDisconnectControl.outputState)),
+                new DlmsAttributeInfo(DlmsDisconnectControl.OUTPUT_STATE_ATTR_ID,  obj.GetAttributeName(DlmsDisconnectControl.OUTPUT_STATE_ATTR_ID)),
             }, nextDataParsed, cancellationToken, ignoreDataResultError);
             }
             else
             {
                 readAttributesLN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsDisconnectControl.outputState, obj.GetAttributeName(DlmsDisconnectControl.outputState)),
+                new DlmsAttributeInfo(DlmsDisconnectControl.OUTPUT_STATE_ATTR_ID, obj.GetAttributeName(DlmsDisconnectControl.OUTPUT_STATE_ATTR_ID)),
             }, nextDataParsed, cancellationToken, ignoreDataResultError);
             }
 
@@ -460,7 +459,7 @@ namespace SelmeVia.Protocols.DLMS
             DlmsSelectiveAccessParams range = DlmsProfileGeneric.CreateBufferRangeSelector(clockDefinition, new DlmsTypeDateTime(dtFrom, TimeZoneInfo.Local, ignoreDst),
                 new DlmsTypeDateTime(dtTo, TimeZoneInfo.Local, ignoreDst), selectedColumns);
 
-            DlmsAttributeInfo ai = new DlmsAttributeInfo(DlmsProfileGeneric.buffer, obj.GetAttributeName(DlmsProfileGeneric.buffer), range);
+            DlmsAttributeInfo ai = new DlmsAttributeInfo(DlmsProfileGeneric.BUFFER_ATTR_ID, obj.GetAttributeName(DlmsProfileGeneric.BUFFER_ATTR_ID), range);
 
             try
             {
@@ -543,7 +542,7 @@ namespace SelmeVia.Protocols.DLMS
                 }
 
                 DlmsActionResponse result;
-                this.InvokeMethod(obj, DlmsSecuritySetup.transfer_key, "key_transfer", DlmsDataSecurity.CreateAesKeyTransferData(securitySuiteId, kek, newGuek, newGbek, newGak, newKek), out result, cancellationToken);
+                this.InvokeMethod(obj, DlmsSecuritySetup.KEY_TRANSFER_METH_ID, "key_transfer", DlmsDataSecurity.CreateAesKeyTransferData(securitySuiteId, kek, newGuek, newGbek, newGak, newKek), out result, cancellationToken);
 
                 if (result != null)
                 {
@@ -610,7 +609,7 @@ namespace SelmeVia.Protocols.DLMS
                                 this.showStatus(String.Format(DlmsProtocol.rsCreatingKeys, sb.ToString()));
 
                                 DlmsActionResponse result;
-                                this.InvokeMethod(obj, DlmsSecuritySetup.key_agreement, "key_agreement", new DlmsTypeKeyAgreementDataArray(keyAgreementData.ToArray()), out result, cancellationToken);
+                                this.InvokeMethod(obj, DlmsSecuritySetup.KEY_AGREEMENT_METH_ID, "key_agreement", new DlmsTypeKeyAgreementDataArray(new DlmsTypeArray(keyAgreementData.ToArray())), out result, cancellationToken);
 
                                 // A non-zero action result returns false with the keys untouched.
                                 // The null checks below apply only on success.
@@ -988,13 +987,13 @@ namespace SelmeVia.Protocols.DLMS
                 updateProgress.LogStatus(String.Format(rsFirmwareImageSize + ".", firmwareFileStream.Length));
             }
 
-            this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_transfer_enabled, "image_transfer_enabled", null, cancellationToken);
+            this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_TRANSFER_ENABLED_ATTR_ID, "image_transfer_enabled", null, cancellationToken);
             if (!imgTransfer.ImageTransferEnabled.Value)
             {
                 throw new DlmsException(rsImageTransferNotEnabled);
             }
 
-            this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_block_size, "", null, cancellationToken);
+            this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_BLOCK_SIZE_ATTR_ID, "", null, cancellationToken);
             // The block count rounds up. For example, a 1000-byte image with 256-byte blocks gives
             // 3 full blocks plus 1 partial block, so 4 in total.
             int blockSize = (int)imgTransfer.ImageBlockSize.ValueAsDouble;
@@ -1016,11 +1015,11 @@ namespace SelmeVia.Protocols.DLMS
             // if one is already in progress.
             if (forceRestartUpload)
             {
-                status = DlmsTypeImageTransferStatus.IMAGE_TRANSFER_NOT_INITIATED;
+                status = (byte)DlmsImageTransfer.ImageTransferStatusValue.ImageTransferNotInitiated;
             }
             else
             {
-                this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_transfer_status, "image_transfer_status", null, cancellationToken);
+                this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_TRANSFER_STATUS_ATTR_ID, "image_transfer_status", null, cancellationToken);
                 status = imgTransfer.ImageTransferStatus.Value;
             }
 
@@ -1029,23 +1028,23 @@ namespace SelmeVia.Protocols.DLMS
             UInt32 i;
             // A transfer already initiated resumes from the meter's first missing block. Any other
             // state starts a new transfer from block 0.
-            if (status == DlmsTypeImageTransferStatus.IMAGE_TRANSFER_INITIATED)
+            if (status == (byte)DlmsImageTransfer.ImageTransferStatusValue.ImageTransferInitiated)
             {
-                this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_first_not_transferred_block_number, "image_first_not_transferred_block_number", null, cancellationToken);
+                this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_FIRST_NOT_TRANSFERED_BLOCK_NUMBER_ATTR_ID, "image_first_not_transferred_block_number", null, cancellationToken);
                 firstNotTransferBlock = imgTransfer.ImageFirstNotTransferredBlockNumber.Value;
             }
             else
             {
                 DlmsTypeOctetString imageIdentifierData = new DlmsTypeOctetString(imageIdentifier);
                 DlmsTypeDoubleLongUnsigned totalFirmwareLength = new DlmsTypeDoubleLongUnsigned((UInt32)firmwareFileStream.Length);
-                DlmsTypeStructure methodData = new DlmsTypeStructure(imageIdentifierData, totalFirmwareLength);
+                DlmsTypeStructure methodData = new DlmsTypeStructure(new DlmsType[] { imageIdentifierData, totalFirmwareLength });
                 DlmsActionResponse fupInitResult;
-                this.InvokeMethod(imgTransfer, DlmsImageTransfer.image_transfer_initiate, "image_transfer_initiate", methodData, out fupInitResult, cancellationToken);
+                this.InvokeMethod(imgTransfer, DlmsImageTransfer.METHOD_IMAGE_TRANSFER_INITIATE, "image_transfer_initiate", methodData, out fupInitResult, cancellationToken);
 
-                this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_transfer_status, "image_transfer_status", null, cancellationToken);
+                this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_TRANSFER_STATUS_ATTR_ID, "image_transfer_status", null, cancellationToken);
                 // Initiation is confirmed by reading the status back, not by relying on the action
                 // result.
-                if (imgTransfer.ImageTransferStatus.Value != DlmsTypeImageTransferStatus.IMAGE_TRANSFER_INITIATED)
+                if (imgTransfer.ImageTransferStatus.Value != (byte)DlmsImageTransfer.ImageTransferStatusValue.ImageTransferInitiated)
                 {
                     throw new DlmsException(DlmsProtocol.rsImageTransferNotInitiated + ".");
                 }
@@ -1117,7 +1116,7 @@ namespace SelmeVia.Protocols.DLMS
             DlmsActionResponse verifyStatus = null;
             try
             {
-                this.InvokeMethod(imgTransfer, DlmsImageTransfer.image_verify, "image_verify", new DlmsTypeInteger(0), out verifyStatus, cancellationToken);
+                this.InvokeMethod(imgTransfer, DlmsImageTransfer.METHOD_IMAGE_VERIFY, "image_verify", new DlmsTypeInteger(0), out verifyStatus, cancellationToken);
             }
             catch (DlmsException)
             {
@@ -1126,12 +1125,12 @@ namespace SelmeVia.Protocols.DLMS
 
             switch (verifyStatus.ActionResult.Value)
             {
-                case DlmsTypeActionResult.SUCCESS:
+                case (byte)DlmsDataAccessResult.Success:
                     break;
 
                 // A temporary failure means verification is still running. The status is polled
                 // every 2 seconds while it stays VERIFICATION_INITIATED.
-                case DlmsTypeActionResult.TEMPORARY_FAILURE:
+                case (byte)DlmsDataAccessResult.TemporaryFailure:
                     do
                     {
                         this.Com.Wait(2000, cancellationToken);
@@ -1140,11 +1139,11 @@ namespace SelmeVia.Protocols.DLMS
                             methodToDoWhileWaitingOnVerification();
                         }
 
-                        this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_transfer_status, "", null, cancellationToken);
-                    } while (imgTransfer.ImageTransferStatus.Value == DlmsTypeImageTransferStatus.VERIFICATION_INITIATED);
+                        this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_TRANSFER_STATUS_ATTR_ID, "", null, cancellationToken);
+                    } while (imgTransfer.ImageTransferStatus.Value == (byte)DlmsImageTransfer.ImageTransferStatusValue.ImageVerificationInitiated);
 
                     // Any status other than VERIFICATION_FAILED after polling is taken as success.
-                    if (imgTransfer.ImageTransferStatus.Value == DlmsTypeImageTransferStatus.VERIFICATION_FAILED)
+                    if (imgTransfer.ImageTransferStatus.Value == (byte)DlmsImageTransfer.ImageTransferStatusValue.ImageVerificationFailed)
                     {
                         throw new DlmsException(DlmsProtocol.rsImageVerificationFailed);
                     }
@@ -1165,7 +1164,7 @@ namespace SelmeVia.Protocols.DLMS
             DlmsActionResponse activateStatus = null;
             try
             {
-                this.InvokeMethod(imgTransfer, DlmsImageTransfer.image_activate, "activate", new DlmsTypeInteger(0), out activateStatus, cancellationToken);
+                this.InvokeMethod(imgTransfer, DlmsImageTransfer.METHOD_ACTIVATE, "activate", new DlmsTypeInteger(0), out activateStatus, cancellationToken);
             }
             catch (DlmsException)
             {
@@ -1174,19 +1173,19 @@ namespace SelmeVia.Protocols.DLMS
 
             switch (activateStatus.ActionResult.Value)
             {
-                case DlmsTypeActionResult.SUCCESS:
+                case (byte)DlmsDataAccessResult.Success:
                     break;
 
                 // For activation, a temporary failure is resolved with a single status read.
                 // ACTIVATION_INITIATED is accepted, and only ACTIVATION_FAILED raises an error.
-                case DlmsTypeActionResult.TEMPORARY_FAILURE:
-                    this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_transfer_status, "", null, cancellationToken);
-                    if (imgTransfer.ImageTransferStatus.Value == DlmsTypeImageTransferStatus.ACTIVATION_INITIATED)
+                case (byte)DlmsDataAccessResult.TemporaryFailure:
+                    this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_TRANSFER_STATUS_ATTR_ID, "", null, cancellationToken);
+                    if (imgTransfer.ImageTransferStatus.Value == (byte)DlmsImageTransfer.ImageTransferStatusValue.ImageActivationInitiated)
                     {
                         break;
                     }
 
-                    if (imgTransfer.ImageTransferStatus.Value == DlmsTypeImageTransferStatus.ACTIVATION_FAILED)
+                    if (imgTransfer.ImageTransferStatus.Value == (byte)DlmsImageTransfer.ImageTransferStatusValue.ImageActivationFailed)
                     {
                         throw new DlmsException(DlmsProtocol.rsImageActivationFailed);
                     }
@@ -1200,7 +1199,7 @@ namespace SelmeVia.Protocols.DLMS
         private void fupCheckAndTransferMissingBlocksWay1(DlmsImageTransfer imgTransfer, UInt32 completeBlockCount,
             Stream firmwareStorageCommunicator, byte[] blockBuffer, CancellationToken cancellationToken)
         {
-            this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_first_not_transferred_block_number, "", null, cancellationToken);
+            this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_FIRST_NOT_TRANSFERED_BLOCK_NUMBER_ATTR_ID, "", null, cancellationToken);
 
             // Each missing block is read from its offset in the stream. For example, block 3 with
             // 256-byte blocks seeks to byte 768.
@@ -1215,7 +1214,7 @@ namespace SelmeVia.Protocols.DLMS
 
                 // The meter is asked again after every block, so the loop stops only once the
                 // meter reports that all blocks are in.
-                this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_first_not_transferred_block_number, "", null, cancellationToken);
+                this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_FIRST_NOT_TRANSFERED_BLOCK_NUMBER_ATTR_ID, "", null, cancellationToken);
             }
         }
 
@@ -1233,7 +1232,7 @@ namespace SelmeVia.Protocols.DLMS
 
         private void fupCheckAndTransferMissingBlocksWay2(DlmsImageTransfer imgTransfer, ByteBuffer[] blocks, CancellationToken cancellationToken)
         {
-            this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_transferred_blocks_status, "", null, cancellationToken);
+            this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_TRANSFERED_BLOCKS_STATUS_ATTR_ID, "", null, cancellationToken);
 
             // The bitstring variant sends every block whose bit is clear, then reads the status
             // again. This repeats until all bits are set.
@@ -1247,16 +1246,16 @@ namespace SelmeVia.Protocols.DLMS
                     }
                 }
 
-                this.ReadAttribute(imgTransfer, DlmsImageTransfer.image_transferred_blocks_status, "", null, cancellationToken);
+                this.ReadAttribute(imgTransfer, DlmsImageTransfer.IMAGE_TRANSFERED_BLOCKS_STATUS_ATTR_ID, "", null, cancellationToken);
             }
         }
 
         private void fupTransferBlock(DlmsImageTransfer imgTransfer, UInt32 blockNumber, DlmsTypeOctetString blockValue, CancellationToken cancellationToken)
         {
             // The block transfer parameter is a structure of the block number and the block data.
-            DlmsTypeStructure methodData = new DlmsTypeStructure(new DlmsTypeDoubleLongUnsigned(blockNumber), blockValue);
+            DlmsTypeStructure methodData = new DlmsTypeStructure(new DlmsType[] { new DlmsTypeDoubleLongUnsigned(blockNumber), blockValue });
             DlmsActionResponse fupBlockResponse;
-            this.InvokeMethod(imgTransfer, DlmsImageTransfer.image_block_transfer, "image_block_transfer", methodData, out fupBlockResponse, cancellationToken);
+            this.InvokeMethod(imgTransfer, DlmsImageTransfer.METHOD_IMAGE_BLOCK_TRANSFER, "image_block_transfer", methodData, out fupBlockResponse, cancellationToken);
         }
 
         protected void readAttributesLN(DlmsObject obj, DlmsAttributeInfo[] attributeInfo, DlmsDataParsed nextDataParsed, CancellationToken cancellationToken, bool ignoreDataResultErrors = false, bool parsePartialResponse = false)
@@ -1273,7 +1272,7 @@ namespace SelmeVia.Protocols.DLMS
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsAssociationIsNotLN);
             }
 
-            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_get])
+            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_GET])
             {
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsGetIsNotSupported);
             }
@@ -1285,7 +1284,7 @@ namespace SelmeVia.Protocols.DLMS
             while (remainingDescriptors.Length != 0)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                CosemAttributeDecsriptorWithSelection[] attributeDescriptors = DlmsFrame.GetNextAttributesForGetRequest(NegotiatedParameters.MaxPduSize, NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], ref remainingDescriptors);
+                CosemAttributeDecsriptorWithSelection[] attributeDescriptors = DlmsFrame.GetNextAttributesForGetRequest(NegotiatedParameters.MaxPduSize, NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], ref remainingDescriptors);
                 try
                 {
                     doGetRequest(attributeDescriptors, out dataResults, parsePartialResponse, nextDataParsed, cancellationToken);
@@ -1327,12 +1326,12 @@ namespace SelmeVia.Protocols.DLMS
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsAssociationIsNotLN);
             }
 
-            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_get])
+            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_GET])
             {
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsGetIsNotSupported);
             }
 
-            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_get_attribute_0])
+            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_ATTRIBUTE0_SUPPORTED_WITH_GET])
             {
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsGetAttribute0IsNotSupported);
             }
@@ -1363,7 +1362,7 @@ namespace SelmeVia.Protocols.DLMS
             {
                 selectiveParams = obj.CreateObjectListClassSelector(classIds);
             }
-            DlmsAttributeInfo attrInfo = new DlmsAttributeInfo(DlmsAssociationLN.object_list, obj.GetAttributeName(DlmsAssociationLN.object_list), selectiveParams);
+            DlmsAttributeInfo attrInfo = new DlmsAttributeInfo(DlmsAssociationLN.OBJECT_LIST_ATTR_ID, obj.GetAttributeName(DlmsAssociationLN.OBJECT_LIST_ATTR_ID), selectiveParams);
             readAttributesLN(obj, new DlmsAttributeInfo[] { attrInfo }, nextDataParsed, cancellationToken);
 
             ushort[] supportedClasses = DlmsObject.GetClassIds();
@@ -1451,7 +1450,7 @@ namespace SelmeVia.Protocols.DLMS
                     if (multiBlock)
                     {
                         this.showStatus(String.Format(DlmsProtocol.rsReceivedDataBlock, blockNumber));
-                        if (results[0].DataAccessResult.Value != DlmsTypeDataAccessResult.SUCCESS)
+                        if (results[0].DataAccessResult.Value != (byte)DlmsDataAccessResult.Success)
                         {
                             throw new DlmsException(DlmsExceptionKind.DATA_ACCESS_ERROR, DlmsProtocol.rsDataAccessError + ": " + results[0].DataAccessResult.ValueAsString);
                         }
@@ -1463,7 +1462,7 @@ namespace SelmeVia.Protocols.DLMS
                             throw new DlmsException(DlmsExceptionKind.COMMUNICATION_FAULT, String.Format(DlmsProtocol.rsInvalidBlockNumber, expectedBlockNumber, blockNumber));
                         }
 
-                        blockList.Add(results[0].Data.ValueAsRawData);
+                        blockList.Add((results[0].Data as DlmsTypeSimple).ValueAsRawData);
 
                         if (lastBlock)
                         {
@@ -1531,7 +1530,7 @@ namespace SelmeVia.Protocols.DLMS
 
                 if (results[i] != null)
                 {
-                    if (results[i].DataAccessResult.Value == DlmsTypeDataAccessResult.SUCCESS)
+                    if (results[i].DataAccessResult.Value == (byte)DlmsDataAccessResult.Success)
                     {
                         obj.SetAttributeValue(attributeDescriptors[i].AttributeDescriptor.AttributeId, results[i].Data);
                     }
@@ -1576,7 +1575,7 @@ namespace SelmeVia.Protocols.DLMS
             {
                 sbyte[] supportedAttributeIds = obj.GetAttributeIds();
 
-                if (results[0].DataAccessResult.Value != DlmsTypeDataAccessResult.SUCCESS)
+                if (results[0].DataAccessResult.Value != (byte)DlmsDataAccessResult.Success)
                 {
                     throw new DlmsException(DlmsExceptionKind.DATA_ACCESS_ERROR, DlmsProtocol.rsDataAccessError + ": " + results[0].DataAccessResult.ValueAsString);
                 }
@@ -1607,7 +1606,7 @@ namespace SelmeVia.Protocols.DLMS
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsAssociationIsNotLN);
             }
 
-            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_set])
+            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_SET])
             {
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsSetIsNotSupported);
             }
@@ -1618,11 +1617,11 @@ namespace SelmeVia.Protocols.DLMS
             // This returns true when block transfer is needed, despite what the method name
             // suggests.
             bool useBlockTransfer = collection.CheckIfDataWillFitIntoOneSetRequest(NegotiatedParameters.MaxPduSize,
-                NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+                NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
 
             if (useBlockTransfer)
             {
-                if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_block_transfer_with_set_or_write])
+                if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_BLOCK_TRANSFER_WITH_SET_OR_WRITE])
                 {
                     throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsBlockTransferIsNotSupported);
                 }
@@ -1639,7 +1638,7 @@ namespace SelmeVia.Protocols.DLMS
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     CosemAttributeValue[] attributes = collection.GetNextAttributesForSetRequestWithDataBlock(NegotiatedParameters.MaxPduSize,
-                        NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+                        NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
 
                     if (attributes.Length == 0)
                     {
@@ -1662,7 +1661,7 @@ namespace SelmeVia.Protocols.DLMS
                     {
                         cancellationToken.ThrowIfCancellationRequested();
                         CosemAttributeValue[] attributes = collection.GetNextAttributesForSetRequestWithList(NegotiatedParameters.MaxPduSize,
-                            NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+                            NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
 
                         if (attributes.Length == 0)
                         {
@@ -1712,7 +1711,7 @@ namespace SelmeVia.Protocols.DLMS
                     // listIndex runs across all blocks, so results keep lining up with
                     // attributeInfo when a block carries several results.
                     this.showStatus(DlmsProtocol.rsAttribute + " " + attributeInfo[listIndex].ShortDescription + ": " + dataResults[j].ToString());
-                    if (dataResults[j].Value != DlmsTypeDataAccessResult.SUCCESS)
+                    if (dataResults[j].Value != (byte)DlmsDataAccessResult.Success)
                     {
                         error = true;
                     }
@@ -1755,7 +1754,7 @@ namespace SelmeVia.Protocols.DLMS
                 for (int i = 0; i < results.Length; ++i)
                 {
                     this.showStatus(DlmsProtocol.rsAttribute + " " + attributeInfo[i].ShortDescription + ": " + results[i].ToString());
-                    if (results[i].Value != DlmsTypeDataAccessResult.SUCCESS)
+                    if (results[i].Value != (byte)DlmsDataAccessResult.Success)
                     {
                         error = true;
                     }
@@ -1786,7 +1785,7 @@ namespace SelmeVia.Protocols.DLMS
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsAssociationIsNotLN);
             }
 
-            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_action])
+            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_ACTION])
             {
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsActionNotSupported);
             }
@@ -1795,7 +1794,9 @@ namespace SelmeVia.Protocols.DLMS
             CosemMethodDescriptorsCollection collection = new CosemMethodDescriptorsCollection(methodDecriptors);
 
             bool useBlockTransfer = collection.CheckIfDataWillFitIntoOneActionRequest(NegotiatedParameters.MaxPduSize,
-                NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+                NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+            // The check above moves the collection's index; the batches below start from the first method.
+            collection.CurrentIndex = 0;
 
             if (useBlockTransfer)
             {
@@ -1810,7 +1811,7 @@ namespace SelmeVia.Protocols.DLMS
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     CosemMethodDecsriptorWithParamters[] methods = collection.GetNextMethodsForActionRequestWithDataBlock(NegotiatedParameters.MaxPduSize,
-                        NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+                        NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
 
                     if (methods.Length == 0)
                     {
@@ -1839,7 +1840,7 @@ namespace SelmeVia.Protocols.DLMS
                     {
                         cancellationToken.ThrowIfCancellationRequested();
                         CosemMethodDecsriptorWithParamters[] methods = collection.GetNextMethodsForActionRequestWithList(NegotiatedParameters.MaxPduSize,
-                            NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+                            NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
 
                         // The broadcast check runs before the empty-batch check. An empty batch
                         // with items still pending therefore fails here when broadcasting.
@@ -1948,7 +1949,7 @@ namespace SelmeVia.Protocols.DLMS
                 for (int i = 0; i < results.Length; ++i)
                 {
                     this.showStatus(DlmsProtocol.rsMethod + " " + methodInfo[i].ShortDescription + ": " + results[i].ToString());
-                    if (results[i].ActionResult.Value != DlmsTypeActionResult.SUCCESS)
+                    if (results[i].ActionResult.Value != (byte)DlmsDataAccessResult.Success)
                     {
                         error = true;
                     }
@@ -1984,15 +1985,17 @@ namespace SelmeVia.Protocols.DLMS
                 DlmsFrame.Parse_ActionResponse(currData, out invokeIdAndPriority, out results, out confirmedBlockNumber);
 
                 this.showStatus(String.Format(DlmsProtocol.rsConfirmedDataBlock, confirmedBlockNumber));
-                if (confirmedBlockNumber != i + 1)
+                // Every pblock but the last is confirmed by its number; the last is answered with
+                // the action results.
+                if (i < dataBlocks.Length - 1 && confirmedBlockNumber != i + 1)
                 {
                     throw new DlmsException(DlmsExceptionKind.COMMUNICATION_FAULT, String.Format(DlmsProtocol.rsInvalidBlockNumber, i + 1, confirmedBlockNumber));
                 }
                 bool hasError = false;
-                for (int j = 0; j < results.Length; ++j)
+                for (int j = 0; i == dataBlocks.Length - 1 && j < results.Length; ++j)
                 {
                     this.showStatus(DlmsProtocol.rsMethod + " " + methodInfo[listIndex].ShortDescription + ": " + results[j].ToString());
-                    if (results[j].ActionResult.Value != DlmsTypeActionResult.SUCCESS)
+                    if (results[j].ActionResult.Value != (byte)DlmsDataAccessResult.Success)
                     {
                         hasError = true;
                     }
@@ -2021,7 +2024,7 @@ namespace SelmeVia.Protocols.DLMS
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsAssociationIsNotSN);
             }
 
-            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_read])
+            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_READ])
             {
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsReadIsNotSupported);
             }
@@ -2032,7 +2035,7 @@ namespace SelmeVia.Protocols.DLMS
             while (remainingDescriptors.Length != 0)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                CosemVariableDescriptorWithSelection[] variableDescriptors = DlmsFrame.GetNextAttributesForReadRequest(NegotiatedParameters.MaxPduSize, NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], ref remainingDescriptors);
+                CosemVariableDescriptorWithSelection[] variableDescriptors = DlmsFrame.GetNextAttributesForReadRequest(NegotiatedParameters.MaxPduSize, NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], ref remainingDescriptors);
                 try
                 {
                     doReadRequest(variableDescriptors, out dataResults, parsePartialResponse, nextDataParsed, cancellationToken);
@@ -2063,7 +2066,7 @@ namespace SelmeVia.Protocols.DLMS
             DlmsAssociationSN obj = new DlmsAssociationSN(lnAssociation);
 
             readAttributesSN(obj, new DlmsAttributeInfo[] {
-                new DlmsAttributeInfo(DlmsAssociationSN.object_list, obj.GetAttributeName(DlmsAssociationSN.object_list))
+                new DlmsAttributeInfo(DlmsAssociationSN.OBJECT_LIST_ATTR_ID, obj.GetAttributeName(DlmsAssociationSN.OBJECT_LIST_ATTR_ID))
             }, nextDataParsed, cancellationToken);
 
             ushort[] supportedClasses = DlmsObject.GetClassIds();
@@ -2075,7 +2078,7 @@ namespace SelmeVia.Protocols.DLMS
                 if (sNameItem != null && sNameItem.Version.Value == 2)
                 {
                     readAttributesSN(obj, new DlmsAttributeInfo[] {
-                    new DlmsAttributeInfo(DlmsAssociationSN.access_rights_list, obj.GetAttributeName(DlmsAssociationSN.access_rights_list))
+                    new DlmsAttributeInfo(DlmsAssociationSN.ACCESS_RIGHTS_LIST_ATTR_ID, obj.GetAttributeName(DlmsAssociationSN.ACCESS_RIGHTS_LIST_ATTR_ID))
                 }, nextDataParsed, cancellationToken);
                 }
 
@@ -2138,12 +2141,12 @@ namespace SelmeVia.Protocols.DLMS
                     multiBlock |= lastBlock;
                     if (multiBlock)
                     {
-                        if (results[0].DataAccessResult.Value != DlmsTypeDataAccessResult.SUCCESS)
+                        if (results[0].DataAccessResult.Value != (byte)DlmsDataAccessResult.Success)
                         {
                             throw new DlmsException(DlmsExceptionKind.DATA_ACCESS_ERROR, DlmsProtocol.rsDataAccessError + ": " + results[0].DataAccessResult.ValueAsString);
                         }
 
-                        blockList.Add(results[0].Data.ValueAsRawData);
+                        blockList.Add((results[0].Data as DlmsTypeSimple).ValueAsRawData);
 
                         if (lastBlock)
                         {
@@ -2191,7 +2194,7 @@ namespace SelmeVia.Protocols.DLMS
 
                 // SN results are mapped back to attribute ids through the variable's short name.
                 sbyte attributeId = obj.GetAttributeId(variables[i].VariableDescriptor.VariableName);
-                if (results[i].DataAccessResult.Value == DlmsTypeDataAccessResult.SUCCESS)
+                if (results[i].DataAccessResult.Value == (byte)DlmsDataAccessResult.Success)
                 {
                     obj.SetAttributeValue(attributeId, results[i].Data);
                 }
@@ -2223,7 +2226,7 @@ namespace SelmeVia.Protocols.DLMS
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsAssociationIsNotSN);
             }
 
-            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_write])
+            if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_WRITE])
             {
                 throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsWriteIsNotSupported);
             }
@@ -2232,11 +2235,11 @@ namespace SelmeVia.Protocols.DLMS
             CosemVariableValueCollection collection = new CosemVariableValueCollection(variableDescriptors, values);
 
             bool useBlockTransfer = collection.CheckIfUseBlockTransfer(NegotiatedParameters.MaxPduSize,
-                NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+                NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
 
             if (useBlockTransfer)
             {
-                if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_block_transfer_with_set_or_write])
+                if (!NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_BLOCK_TRANSFER_WITH_SET_OR_WRITE])
                 {
                     throw new DlmsException(DlmsExceptionKind.ARGUMENT_ERROR, DlmsProtocol.rsBlockTransferIsNotSupported);
                 }
@@ -2254,7 +2257,7 @@ namespace SelmeVia.Protocols.DLMS
                 while (collection.CurrentIndex < collection.VariablesCount)
                 {
                     CosemVariableValue[] variables = collection.GetNextVariablesForWriteRequest(NegotiatedParameters.MaxPduSize,
-                        NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.bit_multiple_references], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
+                        NegotiatedParameters.ConformanceBlock[DlmsTypeConformanceBlock.INDEX_MULTIPLE_REFERENCES], SecuritySettings.EncryptRequest, SecuritySettings.AuthentizeRequest);
 
                     if (variables.Length == 0)
                     {
@@ -2290,7 +2293,7 @@ namespace SelmeVia.Protocols.DLMS
                 for (int j = 0; j < dataResults.Length; ++j)
                 {
                     this.showStatus(DlmsProtocol.rsAttribute + " " + variableInfo[listIndex].ShortDescription + ": " + dataResults[j].ToString());
-                    if (dataResults[j].Value != DlmsTypeDataAccessResult.SUCCESS)
+                    if (dataResults[j].Value != (byte)DlmsDataAccessResult.Success)
                     {
                         error = true;
                     }
@@ -2322,7 +2325,7 @@ namespace SelmeVia.Protocols.DLMS
                 for (int i = 0; i < results.Length; ++i)
                 {
                     this.showStatus(DlmsProtocol.rsAttribute + " " + variableInfo[i].ShortDescription + ": " + results[i].ToString());
-                    if (results[i].Value != DlmsTypeDataAccessResult.SUCCESS)
+                    if (results[i].Value != (byte)DlmsDataAccessResult.Success)
                     {
                         error = true;
                     }
