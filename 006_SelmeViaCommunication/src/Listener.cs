@@ -911,6 +911,21 @@ namespace SelmeVia.Communication
         s += ". " + e.Message;
       return s;
     }
+
+    /// <summary>
+    /// Raises a listener notification; a failing handler does not stop the listener.
+    /// </summary>
+    protected void raise(NotifyMessage handler, string message)
+    {
+      if (handler != null)
+        try { handler(message); } catch { }
+    }
+
+    protected void raise(ListenerConnection handler, string clientDescription, NameValueCollection sourceParams)
+    {
+      if (handler != null)
+        try { handler(clientDescription, sourceParams); } catch { }
+    }
     
     #endregion private methods
       

@@ -256,18 +256,6 @@ namespace SelmeVia.Communication.Plc
             return sourceParams;
         }
 
-        private void raise(NotifyMessage handler, string message)
-        {
-            if (handler != null)
-                try { handler(message); } catch { }
-        }
-
-        private void raise(ListenerConnection handler, string clientDescription, NameValueCollection sourceParams)
-        {
-            if (handler != null)
-                try { handler(clientDescription, sourceParams); } catch { }
-        }
-
         #endregion private methods
 
         #region resources

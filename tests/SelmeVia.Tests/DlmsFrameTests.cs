@@ -1,7 +1,7 @@
 using SelmeVia;
 using SelmeVia.Protocols.DLMS;
 using Xunit;
-using static SelmeVia.Tests.DlmsTypesTests;
+using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {

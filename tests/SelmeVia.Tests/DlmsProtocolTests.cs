@@ -8,6 +8,7 @@ using SelmeVia.Communication.Plc;
 using SelmeVia.Communication.Tcp;
 using SelmeVia.Protocols.DLMS;
 using Xunit;
+using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {
@@ -18,20 +19,9 @@ namespace SelmeVia.Tests
 
 		internal static DlmsTypeOctetString Ln(string obis) => new DlmsTypeOctetString(DlmsTypeOctetString.ParseValueObis(obis));
 
-		private static ByteBuffer Hex(string hex)
-		{
-			var b = new ByteBuffer();
-			b.AsHexStringLSB = hex.Replace(" ", "");
-			return b;
-		}
-
 		private static TcpCommunicator Tcp(int port)
 		{
-			var tcp = new TcpCommunicator();
-			tcp.ConnectionParams["Address"] = "127.0.0.1";
-			tcp.ConnectionParams["Port"] = port.ToString();
-			tcp.ConnectionParams["DoneDelay"] = "0";
-			tcp.Timeout = 10000;
+			var tcp = LoopbackTcp(port, 10000);
 			tcp.SleepTime = 5;
 			tcp.Connect(None);
 			return tcp;

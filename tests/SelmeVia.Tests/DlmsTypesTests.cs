@@ -1,19 +1,13 @@
 using SelmeVia;
 using SelmeVia.Protocols.DLMS;
 using Xunit;
+using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {
 	/// <summary>A-XDR data types and typed COSEM objects (J13).</summary>
 	public class DlmsTypesTests
 	{
-		internal static ByteBuffer Hex(string hex)
-		{
-			var b = new ByteBuffer();
-			b.AsHexStringLSB = hex.Replace(" ", "");
-			return b;
-		}
-
 		internal static DlmsType Decode(ByteBuffer raw)
 		{
 			int index = 0;

@@ -4,6 +4,7 @@ using SelmeVia;
 using SelmeVia.Communication.Tcp;
 using SelmeVia.Protocols.Flag1;
 using Xunit;
+using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {
@@ -14,10 +15,7 @@ namespace SelmeVia.Tests
 
 		private static TcpCommunicator Connect(FlagMeter meter)
 		{
-			var com = new TcpCommunicator();
-			com.ConnectionParams["Address"] = "127.0.0.1";
-			com.ConnectionParams["Port"] = meter.Port.ToString();
-			com.ConnectionParams["DoneDelay"] = "0";
+			var com = LoopbackTcp(meter.Port, 10000);
 			com.Connect(None);
 			return com;
 		}

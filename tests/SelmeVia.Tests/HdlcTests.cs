@@ -6,18 +6,12 @@ using SelmeVia.Communication.Tcp;
 using SelmeVia.Protocols.Hdlc;
 using MeterStandIn;
 using Xunit;
+using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {
 	public class HdlcTests
 	{
-		private static ByteBuffer Hex(string hex)
-		{
-			var b = new ByteBuffer();
-			b.AsHexStringLSB = hex.Replace(" ", "");
-			return b;
-		}
-
 		private static HdlcAddress Address(ushort upper) => new HdlcAddress(HdlcAddressingScheme.OneByte, upper, 0);
 
 		// J5: TCP -> HDLC to the stand-in's HDLC port: SNRM/UA negotiating 32-byte frames, an AARQ sent in
@@ -109,11 +103,7 @@ namespace SelmeVia.Tests
 		/// <summary>HDLC over TCP to a loopback port; small waits keep the many exchanges quick.</summary>
 		private static HdlcCommunicator1 Connect(int port, string maxInfoLength, string serverAddressSize = "1")
 		{
-			var tcp = new TcpCommunicator();
-			tcp.ConnectionParams["Address"] = "127.0.0.1";
-			tcp.ConnectionParams["Port"] = port.ToString();
-			tcp.ConnectionParams["DoneDelay"] = "0";
-			tcp.Timeout = 5000;
+			var tcp = LoopbackTcp(port, 5000);
 			tcp.SleepTime = 5;
 			var hdlc = new HdlcCommunicator1 { InnerCommunicator = tcp, AutoConnectInnerLayer = true };
 			hdlc.ConnectionParams["MaxInfoLengthTx"] = maxInfoLength;

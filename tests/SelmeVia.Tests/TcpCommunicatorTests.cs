@@ -5,6 +5,7 @@ using SelmeVia;
 using SelmeVia.Communication;
 using SelmeVia.Communication.Tcp;
 using Xunit;
+using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {
@@ -38,11 +39,7 @@ namespace SelmeVia.Tests
 
 		private static TcpCommunicator Connect(int port)
 		{
-			var com = new TcpCommunicator();
-			com.ConnectionParams["Address"] = "127.0.0.1";
-			com.ConnectionParams["Port"] = port.ToString();
-			com.ConnectionParams["DoneDelay"] = "0";
-			com.Timeout = 1000;
+			var com = LoopbackTcp(port, 1000);
 			com.Connect(CancellationToken.None);
 			return com;
 		}
