@@ -30,8 +30,8 @@ namespace MeterStandIn
 		public const int MsPerPage = 20;
 
 		private readonly List<PrimeNetworkNode> nodes;
-		private readonly PrimeMgmPort mgm;
-		private readonly PrimeDataPort data;
+		private readonly PrimePort mgm;
+		private readonly PrimePort data;
 		private readonly ManualResetEventSlim stopped = new ManualResetEventSlim();
 		private readonly List<MgmClient> clients = new List<MgmClient>();
 		private uint eventNr;
@@ -51,8 +51,8 @@ namespace MeterStandIn
 			nodes = new List<PrimeNetworkNode>();
 			foreach (string entry in table.Split(',', StringSplitOptions.RemoveEmptyEntries))
 				Add(entry);
-			mgm = new PrimeMgmPort(this, mgmPort);
-			data = new PrimeDataPort(this, dataPort);
+			mgm = new PrimePort(ServeMgm, mgmPort);
+			data = new PrimePort(ServeData, dataPort);
 			if (beaconMs > 0)
 				new Thread(() =>
 				{
@@ -352,39 +352,21 @@ namespace MeterStandIn
 		}
 	}
 
-	/// <summary>The base node's management port.</summary>
-	public sealed class PrimeMgmPort : LoopbackServer
+	/// <summary>One of the base node's ports (management or data), served by the given method of the node.</summary>
+	public sealed class PrimePort : LoopbackServer
 	{
-		private readonly PrimeBaseNode node;
+		private readonly Action<NetworkStream> serve;
 
-		public PrimeMgmPort(PrimeBaseNode node, int port) : base(port)
+		public PrimePort(Action<NetworkStream> serve, int port) : base(port)
 		{
-			this.node = node;
+			this.serve = serve;
 			Start();
 		}
 
 		protected override void Serve(NetworkStream stream, CancellationToken stopToken)
 		{
 			using (stopToken.Register(stream.Close))
-				node.ServeMgm(stream);
-		}
-	}
-
-	/// <summary>The base node's data port.</summary>
-	public sealed class PrimeDataPort : LoopbackServer
-	{
-		private readonly PrimeBaseNode node;
-
-		public PrimeDataPort(PrimeBaseNode node, int port) : base(port)
-		{
-			this.node = node;
-			Start();
-		}
-
-		protected override void Serve(NetworkStream stream, CancellationToken stopToken)
-		{
-			using (stopToken.Register(stream.Close))
-				node.ServeData(stream);
+				serve(stream);
 		}
 	}
 }
