@@ -13,8 +13,8 @@ namespace SelmeVia.Communication.Tcp
   /// <summary>
   /// Accepts the TCP connections of meters that push data and dispatches what each one sends. The
   /// settings are the serialized members Address and Port; ListenerParams stays empty. The data of
-  /// a connection that dispatch keeps open accumulates until a dispatch no longer keeps it, then
-  /// the connection is closed.
+  /// a connection that dispatch keeps open accumulates for AdditionalDispatch until a dispatch no
+  /// longer keeps it, then the connection is closed; registered communicators get each read once.
   /// </summary>
   public class TcpListener: Listener
   {
@@ -195,7 +195,7 @@ namespace SelmeVia.Communication.Tcp
           int count = stream.Read(buffer, 0, buffer.Length);
           if (count == 0) break; // closed by the client
           data.Add(buffer, 0, count);
-          dispatch(clientDescription, data, stream, sourceParams, out keepConnection, cancelToken);
+          dispatch(clientDescription, data, stream, sourceParams, out keepConnection, cancelToken, data.Count - count);
         }
       }
       catch (Exception e)

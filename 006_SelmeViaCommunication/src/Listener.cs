@@ -444,10 +444,11 @@ namespace SelmeVia.Communication
     /// <summary>
     /// Order: log the receipt, copy the communicator list, call each matching communicator, then
     /// AdditionalDispatch. Cancellation is rethrown. Every other exception is only logged, and the
-    /// remaining communicators are skipped.
+    /// remaining communicators are skipped. The communicators get data from dispatchedCount on: the
+    /// bytes before it were dispatched to them earlier.
     /// </summary>
     protected void dispatch(string clientDescription, ByteBuffer data, Stream sourceStream
-                          , NameValueCollection sourceParams, out bool keepConnection, CancellationToken cancelToken)
+                          , NameValueCollection sourceParams, out bool keepConnection, CancellationToken cancelToken, int dispatchedCount = 0)
     {
       // Stays false unless AdditionalDispatch sets it.
       keepConnection = false;
@@ -475,7 +476,7 @@ namespace SelmeVia.Communication
           if (this.isCommunicatorForSource(communicator, sourceParams))
           {
             communicator.ShowProgress(String.Format(rsDispatchListener, Name, data.Count));
-            communicator.Dispatch(data, data.Count, cancelToken);
+            communicator.Dispatch(data.GetRange(dispatchedCount), data.Count - dispatchedCount, cancelToken);
             if (Debug) addLogMessageLine(String.Format(rsDispatchedCommunicator, communicator.GetParamsInfo()));
           }
           else

@@ -24,6 +24,7 @@ namespace SelmeVia.Communication.Plc
 		/// </summary>
 		private int requestsWithoutResponse = 0; // requests are considered as "without response" right after DataReqTimedOut
 		private bool requestsWithoutResponsesOccured = false;
+		private uint sessionCount = 0; // numbers the data requests' session ids
 		private object mrdat = new object();
 		private PlcSetup setup = new PlcSetup();
 		private bool noDataIndicationOccured = false;
@@ -935,8 +936,8 @@ namespace SelmeVia.Communication.Plc
         //to be called from client (up-link interface) to request sending data 
         public void DataRequest(byte processID, byte[] Data, Int32 timeout)
         {
-            // Every request is stored with session 0.
-            ushort sid = 0;
+            // Each request gets its own session id, which the confirm carries back; 65535 marks a free slot.
+            ushort sid = (ushort)(Interlocked.Increment(ref sessionCount) % 65535);
             TxResult ret;
             DataRequestPayload header;
 			header = new DataRequestPayload();

@@ -2817,14 +2817,26 @@ namespace SelmeVia.Protocols.DLMS
                     var cnt = BerEncoding.GetVariableLength(rawData, ref index);
                     var start = index;
                     // The compact array length counts bytes of content, not elements. Elements are
-                    // read until that many bytes have been consumed. With a descriptor of two
-                    // long-unsigned values and cnt 8, two structures of 4 bytes each are read.
+                    // read until that many bytes have been consumed. With a descriptor of a structure
+                    // of two long-unsigned values and cnt 8, two structures of 4 bytes each are read.
                     while ((index - start) < cnt)
                     {
                         DlmsType d;
                         // Compact array elements carry no type tag of their own. Each type comes
-                        // from the shared descriptor in turn.
-                        getNextData(rawData, ref index, descriptor.GetNextTag(), out d, parsingInfo);
+                        // from the shared descriptor in turn; a structure descriptor gives one
+                        // structure per element, holding that element's fields.
+                        if (descriptor.TypeTag == DlmsTypeStructure.TYPE_ID)
+                        {
+                            var row = new DlmsTypeStructure();
+                            for (int field = 0; field < descriptor.ComplexTypeDescriptos.Length; field++)
+                            {
+                                getNextData(rawData, ref index, descriptor.GetNextTag(), out d, parsingInfo);
+                                row.Add(d);
+                            }
+                            d = row;
+                        }
+                        else
+                            getNextData(rawData, ref index, descriptor.GetNextTag(), out d, parsingInfo);
                         (result as DlmsTypeCompactArray).Add(d);
                     }
                     break;

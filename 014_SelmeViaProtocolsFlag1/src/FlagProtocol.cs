@@ -180,7 +180,13 @@ namespace SelmeVia.Protocols.Flag1
 					// If the data contains no CRLF, IndexOf gives -1 and pos becomes 1, so only
 					// the first byte is removed.
 					if (pos <= buf.Length) // there is dating data in data10 - time and date
+					{
+						// The identification and rawData keep only the identification line; the readout
+						// read with it is added to rawData below.
+						rawData?.RemoveRange(rawData.Count - buf.Length + pos, buf.Length - pos);
 						buf = data.GetRange(0, pos);
+						identification = new FlagIdentification(System.Text.Encoding.ASCII.GetString(buf, 0, buf.Length));
+					}
 					data.RemoveRange(0, pos);
 
 					// In mode A the readout may arrive with the identification or separately; more
@@ -578,7 +584,7 @@ namespace SelmeVia.Protocols.Flag1
 
 		protected void changeComParams(int? baud, string parity, int? dataBitsCount, string stopBits, CancellationToken cancelToken)
 		{
-			if (ChangeComParams != null)
+			if (ComParamsChangeSupported && ChangeComParams != null)
 				ChangeComParams(baud, parity, dataBitsCount, stopBits, cancelToken);
 		}
 		protected void sendWithWaitAndChangeBaudrate(ByteBuffer data, WaitingTerminateProc termitateProc, int baudrateAfterSend, bool changeBaudrateEnabled, CancellationToken canceltoken)

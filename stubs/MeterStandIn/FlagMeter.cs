@@ -50,13 +50,18 @@ namespace MeterStandIn
 						signedOn = address == "" || address == Address;
 						if (!signedOn)
 							continue;
-						Write(stream, Encoding.ASCII.GetBytes("/" + Identification + "\r\n"));
 						char mode = Identification[3];
+						bool modeA = !(mode >= '0' && mode <= '9') && !(mode >= 'A' && mode <= 'I');
+						// Mode A: the readout follows the identification at once, at the same baud rate (one write).
+						Write(stream, Encoding.ASCII.GetBytes("/" + Identification + "\r\n").Concat(modeA ? Readout() : new byte[0]).ToArray());
 						if (mode >= '0' && mode <= '9')
 							continue;
-						// Modes A and B: the readout follows on its own after the meter's switching time.
-						Thread.Sleep(500);
-						Write(stream, Readout());
+						// Mode B: the readout follows on its own after the meter's switching time.
+						if (!modeA)
+						{
+							Thread.Sleep(500);
+							Write(stream, Readout());
+						}
 						signedOn = false;
 					}
 					else if (signedOn && line.Length == 6 && line[0] == ACK)

@@ -109,13 +109,15 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void CompactArrayElementsFollowTheDescriptorInOrder()
+		public void CompactArrayOfStructuresDecodesOneRowPerStructureAndSetsAProfileBuffer()
 		{
-			// Descriptor structure {long-unsigned, unsigned}, 6 content bytes: (1, 5), (3, 6).
-			var compact = Assert.IsType<DlmsTypeCompactArray>(Decode(Hex("13 02 02 12 11 06 0001 05 0003 06")));
-			Assert.Equal(new[] { typeof(DlmsTypeLongUnsigned), typeof(DlmsTypeUnsigned), typeof(DlmsTypeLongUnsigned), typeof(DlmsTypeUnsigned) },
-				compact.ValueAsArray.Select(v => v.GetType()));
-			Assert.Equal("1, 5, 3, 6", compact.ValueAsString);
+			// Descriptor structure {double-long-unsigned, long}, 12 content bytes: rows (100, -2), (200, 300).
+			var compact = Assert.IsType<DlmsTypeCompactArray>(Decode(Hex("13 02 02 06 10 0C 00000064 FFFE 000000C8 012C")));
+			Assert.All(compact.ValueAsArray, row => Assert.Equal(new[] { typeof(DlmsTypeDoubleLongUnsigned), typeof(DlmsTypeLong) },
+				Assert.IsType<DlmsTypeStructure>(row).ValueAsArray.Select(v => v.GetType())));
+			DlmsObject profile = DlmsObject.Create(DlmsProfileGeneric.CLASS_ID);
+			profile.SetAttributeValue(2, compact);
+			Assert.Equal(new[] { "100, -2", "200, 300" }, ((DlmsProfileGeneric) profile).Buffer.ValueAsArray.Select(row => row.ValueAsString));
 		}
 
 		[Fact]

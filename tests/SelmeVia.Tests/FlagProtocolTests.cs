@@ -28,8 +28,8 @@ namespace SelmeVia.Tests
 			return counters;
 		}
 
-		// J2: the baud rate character of the identification picks mode C (ack, then readout), A (readout at once)
-		// or B (switch, then readout). Mode B drops bytes read together with the identification (on a line they
+		// J2: the baud rate character of the identification picks mode C (ack, then readout), A (readout with the
+		// identification) or B (switch, then readout). Mode B drops bytes read together with the identification (on a line they
 		// come at the old baud rate); over TCP a cold first read can catch both, so mode B runs last.
 		[Fact]
 		public void ReadsOutTheMeterInModesCAB()
@@ -39,7 +39,9 @@ namespace SelmeVia.Tests
 				using var meter = new FlagMeter(0) { Identification = identification };
 				using var com = Connect(meter);
 				var bauds = new List<int>();
-				var flag = new FlagProtocol { Com = com, ChangeBaudrate = (baud, _) => { bauds.Add(baud); return true; } };
+				// A line that changes its baud rate but not its other parameters: ChangeComParams would add a 0.
+				var flag = new FlagProtocol { Com = com, ChangeBaudrate = (baud, _) => { bauds.Add(baud); return true; },
+					ComParamsChangeSupported = false, ChangeComParams = (_, _, _, _, _) => bauds.Add(0) };
 				FlagMode mode = FlagMode.ByMeterReply;
 				var raw = new ByteBuffer();
 
@@ -52,6 +54,7 @@ namespace SelmeVia.Tests
 					counters.Cast<CounterResult>().Select(c => c.Register + "=" + c.Value + "/" + c.Unit));
 				Assert.StartsWith("/" + identification + "\r\n\u0002F.F(00000000)\r\n", raw.ToString());
 				Assert.EndsWith("!\r\n\x03", raw.GetRange(0, raw.Count - 1).ToString());
+				Assert.Equal(raw.ToString().IndexOf("F.F("), raw.ToString().LastIndexOf("F.F(")); // mode A: identification and readout in one write, each byte once
 			}
 		}
 

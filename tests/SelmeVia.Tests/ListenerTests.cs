@@ -68,7 +68,7 @@ namespace SelmeVia.Tests
 			listener.ShutDown();
 			Assert.False(listener.Active);
 
-			Assert.EndsWith("PART1PART2\n", seen);
+			Assert.Equal("PART1PART2\n", seen); // each piece once, in order
 			Assert.Equal(2, connected.Count);
 			Assert.All(connected, c => Assert.StartsWith("127.0.0.1:", c));
 			var lines = listener.LoadLog(now.Date).Select(l =>

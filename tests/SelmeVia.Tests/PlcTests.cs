@@ -118,6 +118,29 @@ namespace SelmeVia.Tests
 				Assert.Empty(net.Disconnected);
 		}
 
+		// Two processes' requests outstanding at once: each confirm names the process that sent the request.
+		[Fact]
+		public void EachDataConfirmReachesTheProcessThatSentTheRequest()
+		{
+			net.WaitForTopology();
+			string dir = Directory.CreateTempSubdirectory().FullName;
+			net.Listener.LogDir = dir;
+			net.Listener.Debug = true;
+			try
+			{
+				net.Manager.DataRequest(21, Frame432(261, Aarq), 15000);
+				net.Manager.DataRequest(22, Frame432(262, Aarq), 15000);
+				string[] confirms = null;
+				PlcNetwork.WaitUntil(() => (confirms = Directory.GetFiles(dir, "*.debug.log").SelectMany(File.ReadAllLines).Where(l => l.EndsWith(": DataOk.")).Order().ToArray()).Length >= 2);
+				Assert.Equal(new[] { "Process 21: data request to 4-32 address 261: DataOk.", "Process 22: data request to 4-32 address 262: DataOk." }, confirms);
+			}
+			finally
+			{
+				net.Listener.Debug = false;
+				net.Listener.LogDir = null;
+			}
+		}
+
 		[Fact]
 		public void UnicastFirmwareUpgradeStartsAndReportsItsState()
 		{
