@@ -51,13 +51,13 @@ namespace MeterStandIn
 						if (!signedOn)
 							continue;
 						char mode = Identification[3];
-						bool modeA = !(mode >= '0' && mode <= '9') && !(mode >= 'A' && mode <= 'I');
+						bool modeC = mode >= '0' && mode <= '9', modeB = mode >= 'A' && mode <= 'I';
 						// Mode A: the readout follows the identification at once, at the same baud rate (one write).
-						Write(stream, Encoding.ASCII.GetBytes("/" + Identification + "\r\n").Concat(modeA ? Readout() : new byte[0]).ToArray());
-						if (mode >= '0' && mode <= '9')
+						Write(stream, Encoding.ASCII.GetBytes("/" + Identification + "\r\n").Concat(modeC || modeB ? new byte[0] : Readout()).ToArray());
+						if (modeC)
 							continue;
 						// Mode B: the readout follows on its own after the meter's switching time.
-						if (!modeA)
+						if (modeB)
 						{
 							Thread.Sleep(500);
 							Write(stream, Readout());
