@@ -834,7 +834,7 @@ namespace SelmeVia.Communication
 					{
 						afterConnected(cancelToken);
 					}
-					catch (ComException)
+					catch (Exception)
 					{
 						closeChannel();
 						throw;
