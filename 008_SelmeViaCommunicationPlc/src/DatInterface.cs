@@ -703,9 +703,9 @@ namespace SelmeVia.Communication.Plc
 
         public int DataRequest(DataRequestPayload Data432, ushort SID, byte PID)
         {
-            // length must be from 1 to 1024. A longer payload would overflow the 1024-byte TxBuf
-            // once the headers are added.
-            if (Data432.length > 1024 || Data432.length == 0)
+            // length must be at least 1 and leave room for the 38 header bytes in the 1024-byte
+            // TxBuf. A longer payload would overflow TxBuf once the headers are added.
+            if (Data432.length > TxBuf.Length - 38 || Data432.length == 0)
             {
                 MecaInterface.DataConfirm(PID, Data432.dsap, Data432.lsap, Data432.dadr, TxResult.InvlaidSize);
                 return -1;
