@@ -176,7 +176,7 @@ namespace SelmeVia.Communication.Plc
                 // lookup.
                 Thread.Sleep(1);
 
-                if ((m = checkTlvType(buf, index, tlvType)) < 0)
+                if ((m = checkTlvType(buf, index, tlvType)) < 0 || (m == 0 && Ntohs(index, buf) != tlvType))
                 {
                     // next tlv format
                     int next = index + 4 - m;
@@ -243,6 +243,7 @@ namespace SelmeVia.Communication.Plc
 
             try
             {
+                Sok.SendTimeout = MsTim;
                 res = Sok.Send(buf, len, SocketFlags.None);
             }
             catch (System.ArgumentNullException)
