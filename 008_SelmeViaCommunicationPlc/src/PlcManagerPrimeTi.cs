@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using System.Reflection;
 using System.Net.Sockets;
@@ -550,9 +551,8 @@ namespace SelmeVia.Communication.Plc
                         // reset module
                         Uplink.LogInfo("Reset PRIME module");
 
-                        // Process.Start passes these arguments to echo without a shell, so the ">
-                        // file" redirection is not applied.
-                        Process.Start("echo", "0 > /sys/class/gpio/gpio65/value");
+                        // The reset line is driven by writing the GPIO value file directly.
+                        File.WriteAllText("/sys/class/gpio/gpio65/value", "0");
 
                         Uplink.LogInfo("Module OFF");
                         Thread.Sleep(3000);
@@ -560,13 +560,13 @@ namespace SelmeVia.Communication.Plc
                         // wake up PLC module again
                         Uplink.LogInfo("Wake up PRIME module");
 
-                        Process.Start("echo", "1 > /sys/class/gpio/gpio65/value");
+                        File.WriteAllText("/sys/class/gpio/gpio65/value", "1");
 
                         Uplink.LogInfo("Module ON");
                         Thread.Sleep(3000);
 
                         // start normal execution
-                        Process.Start("execl", String.Format("{0}{1} -d -c{2} -e{3}", Config.Plc.DriverPath, Config.Plc.DriverBin, Config.Plc.DriverDev, Config.Plc.DriverMac));
+                        Process.Start(Path.Combine(Config.Plc.DriverPath, Config.Plc.DriverBin), String.Format("-d -c{0} -e{1}", Config.Plc.DriverDev, Config.Plc.DriverMac));
 
                         Uplink.LogInfo("PDC running");
                     }
