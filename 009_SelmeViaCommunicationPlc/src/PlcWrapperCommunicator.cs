@@ -277,7 +277,7 @@ namespace SelmeVia.Communication.Plc
       // Stores the completeness of the frame so that WaitForPdu, which polls PduWaitingProc, can
       // finish.
       communicationDone = result;
-      return terminateWaiting(PlcFrameWrapper.ExtractDlms(data));
+      return result && terminateWaiting(PlcFrameWrapper.ExtractDlms(data));
     }
   }
 }
