@@ -54,8 +54,8 @@ namespace SelmeVia.Protocols.DLMS
         {
             List<CosemMethodDecsriptorWithParamters> methods = new List<CosemMethodDecsriptorWithParamters>();
             
-            // Without multiple references only the first method is considered for a batch.
-            int count = multipleReferences ? this.methods.Count : 1;
+            // Without multiple references only the current method is considered for a batch.
+            int count = multipleReferences ? this.methods.Count : Math.Min(CurrentIndex + 1, this.methods.Count);
             
 
             while (CurrentIndex < count)
@@ -89,7 +89,7 @@ namespace SelmeVia.Protocols.DLMS
         {
             List<CosemMethodDecsriptorWithParamters> methods = new List<CosemMethodDecsriptorWithParamters>();           
 
-            int count = multipleReferences ? MethodDescriptorsCount : 1;
+            int count = multipleReferences ? MethodDescriptorsCount : Math.Min(CurrentIndex + 1, MethodDescriptorsCount);
 
             while (CurrentIndex < count)
             {

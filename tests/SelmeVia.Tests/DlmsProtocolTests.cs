@@ -113,6 +113,14 @@ namespace SelmeVia.Tests
 			Assert.Equal(2, results.Length);
 			p.ReadDisconnector(disconnector, null, None);
 			Assert.True(disconnector.OutputState.Value);
+
+			// Without multiple references each method goes in a request of its own.
+			p = Wrapper(ScriptedPeer(Aare.Replace("7E1F", "7C1F"), "C701C10000", "C701C10000"));
+			p.CreateAssociation(DlmsReferencingType.LOGICAL_NAME, false, None);
+			p.InvokeMethods(disconnector, new[] {
+				new DlmsMethodInfo(DlmsDisconnectControl.METHOD_REMOTE_DISCONNECT, "remote_disconnect", new DlmsTypeInteger(0)),
+				new DlmsMethodInfo(DlmsDisconnectControl.METHOD_REMOTE_RECONNECT, "remote_reconnect", new DlmsTypeInteger(0)) }, out results, None);
+			Assert.Equal(2, results.Length);
 		}
 
 		[Fact]
