@@ -210,6 +210,9 @@ namespace SelmeVia.Protocols.DLMS
           else if (value is DlmsTypeDoubleLongUnsigned) CummulativeFailedAttempts = new DlmsTypeDoubleLongUnsigned((value as DlmsTypeDoubleLongUnsigned).Value);
           else throw new DlmsException(DlmsExceptionKind.InvalidDataFormat, $"{GetType().Name}.SetAttributeValue: Invalid value type ({value.GetType().Name}) for {nameof(CummulativeFailedAttempts)}.");
           break;
+        default:
+          base.SetAttributeValue(id, value);
+          break;
       }
     }
 
