@@ -173,7 +173,7 @@ namespace SelmeVia.Protocols.DLMS
             if (authentized || ciphered)
             {
                 apduLength -= 1;
-                apduLength -= BerEncoding.GetLengthOfVariableLength((uint)apduLength);
+                apduLength -= BerEncoding.GetLengthOfVariableLength((uint)apduLength) + 1;
                 apduLength -= 5;
             }
 

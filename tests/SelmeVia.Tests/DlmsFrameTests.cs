@@ -126,6 +126,7 @@ namespace SelmeVia.Tests
 			ByteBuffer protectedApdu = client.Protect(Hex(apdu));
 			Assert.StartsWith(header, protectedApdu.AsHexStringLSB);
 			Assert.Equal(apdu, Security(true).Extract(protectedApdu).AsHexStringLSB);
+			Assert.Equal(20, DlmsFramesLength.GetUnprotectedDataLength(DlmsFramesLength.GetProtectedDataLength(20, encrypt, authenticate), encrypt, authenticate));
 
 			if (authenticate)
 			{
