@@ -182,7 +182,7 @@ namespace SelmeVia.Protocols.DLMS
             switch (id)
             {
                 case DlReferenceAttribute:
-                    setAttributeProperty(new DlmsTypeOctetString(""), "DlReference");
+                    setAttributeProperty(value, "DlReference");
                     break;
                 case IpAddressAttribute:
                     setAttributeProperty(value, "IpAddress");
