@@ -254,7 +254,7 @@ namespace SelmeVia.Protocols.DLMS
             {
                 List<sbyte> attributeIndexes = new List<sbyte>();
                 // Starts at 2, so the logical name is left out of the description.
-                for (sbyte i = 2; i < LastAttributeId; i++) attributeIndexes.Add(i);
+                for (sbyte i = 2; i <= LastAttributeId; i++) attributeIndexes.Add(i);
                 return getAttributeDescriptions(attributeIndexes.ToArray());
             }
         }
