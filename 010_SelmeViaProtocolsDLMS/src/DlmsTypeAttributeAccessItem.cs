@@ -30,7 +30,7 @@ namespace SelmeVia.Protocols.DLMS
                 throw new DlmsException(DlmsExceptionKind.InvalidDataFormat, $"{nameof(DlmsTypeAttributeAccessItem)}: Invalid type of AccessMode in Source.");
             // The enum is wrapped so ValueAsString yields a readable access mode rather than the
             // raw number.
-            values[1] = new DlmsTypeAttributeAccessMode((DlmsTypeEnum)source[1]);
+            values[1] = source[1] == null ? null : new DlmsTypeAttributeAccessMode((DlmsTypeEnum)source[1]);
         }
 
         public override string ValueAsString
