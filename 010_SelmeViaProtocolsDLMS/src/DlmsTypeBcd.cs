@@ -42,7 +42,7 @@ namespace SelmeVia.Protocols.DLMS
 
 		public override string ValueAsString
 		{
-			get { return this.value.ToString("X2"); }
+			get { return this.value.ToString("D2"); }
 		}
 
 		public override double ValueAsDouble
