@@ -72,10 +72,7 @@ namespace SelmeVia.Protocols.DLMS
 
             dayOfMonth = (byte)dateTime.Day;
 
-            // This stores the raw System.DayOfWeek value, where Sunday is 0 and Monday is 1.
-            // DlmsTypeDateTime converts through ToDlmsDayOfWeek instead, so Sunday becomes 7
-            // there. The two classes therefore encode the same Sunday differently.
-            dayOfWeek = (byte)dateTime.DayOfWeek;
+            dayOfWeek = DlmsTypeDateTime.ToDlmsDayOfWeek(dateTime.DayOfWeek);
         }
 
         #endregion

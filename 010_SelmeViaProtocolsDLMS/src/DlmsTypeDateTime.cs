@@ -720,8 +720,7 @@ namespace SelmeVia.Protocols.DLMS
                 case 7:
                     return System.DayOfWeek.Sunday;
                 default:
-                    // Wildcard 0xFF and 0 are also rejected here, even though dayOfWeekToString
-                    // accepts 0 as Sunday.
+                    // Wildcard 0xFF and 0 are also rejected here.
                     throw new ArgumentException(nameof(dayOfWeek));
             }
         }
@@ -1196,11 +1195,9 @@ namespace SelmeVia.Protocols.DLMS
         /// <returns></returns>
         private static string dayOfWeekToString(byte dayOfWeek)
         {
-            // This mapping counts Sunday as 0, the System.DayOfWeek numbering. A value of 7, which
-            // ToDlmsDayOfWeek gives for Sunday, shows as undefined.
             switch (dayOfWeek)
             {
-                case 0:
+                case 7:
                     return rsSunday;
                 case 1:
                     return rsMonday;

@@ -106,6 +106,10 @@ namespace SelmeVia.Tests
 				Assert.Equal(raw.Replace(" ", ""), parsed.ValueAsRawData.AsHexStringLSB);
 			}
 			Assert.Equal(-32768, new DlmsTypeDateTime(Hex("FFFFFFFFFFFFFFFFFF8000FF")).Deviation);
+
+			// DLMS counts Sunday as 7, in a date as in a date-time.
+			Assert.Equal(Hex("07E80311 07"), new DlmsTypeDate(new DateTime(2024, 3, 17)).ValueAsRawData);
+			Assert.Contains("[Sunday]", new DlmsTypeDateTime(Hex("07E8 03 11 07 FF 00 00 00 8000 FF")).ValueAsString);
 		}
 
 		[Fact]
