@@ -62,9 +62,10 @@ namespace SelmeVia.Protocols.DLMS
       if (rawData.Count != 4)
       throw new DlmsException(DlmsExceptionKind.InvalidDataFormat, "DlmsTypeFloat32.parseRawData: Invalid data length.");
       // Reverses big-endian wire bytes for a little-endian host before decoding the IEEE bits.
+      byte[] bytes = rawData;
       if (BitConverter.IsLittleEndian)
-      rawData.Swap();
-      return BitConverter.ToSingle((byte[]) rawData, 0);
+      Array.Reverse(bytes);
+      return BitConverter.ToSingle(bytes, 0);
     }
   }
 }

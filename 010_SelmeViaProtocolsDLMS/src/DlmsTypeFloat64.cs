@@ -65,9 +65,10 @@ namespace SelmeVia.Protocols.DLMS
       if (rawData.Count != 8)
       throw new DlmsException(DlmsExceptionKind.InvalidDataFormat, "DlmsTypeFloat64.parseRawData: Invalid data length.");
       // Reverses big-endian wire bytes for a little-endian host.
+      byte[] bytes = rawData;
       if (BitConverter.IsLittleEndian)
-      rawData.Swap();
-      return BitConverter.ToDouble((byte[]) rawData, 0);
+      Array.Reverse(bytes);
+      return BitConverter.ToDouble(bytes, 0);
     }
   }
 }

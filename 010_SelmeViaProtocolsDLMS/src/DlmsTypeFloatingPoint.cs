@@ -64,9 +64,10 @@ namespace SelmeVia.Protocols.DLMS
       if (rawData.Count != 4)
       throw new DlmsException(DlmsExceptionKind.InvalidDataFormat, "DlmsTypeFloatingPoint.parseRawData: Invalid data length.");
       // Reverses big-endian wire bytes for a little-endian host.
+      byte[] bytes = rawData;
       if (BitConverter.IsLittleEndian)
-      rawData.Swap();
-      return BitConverter.ToSingle((byte[]) rawData, 0);
+      Array.Reverse(bytes);
+      return BitConverter.ToSingle(bytes, 0);
     }
   }
 }
