@@ -137,7 +137,7 @@ namespace SelmeVia.Protocols.Flag1
             {
                 for (int Idx = 0; Idx < unit.Length; Idx++)
                 {
-                    if (DS.GetLength() + 1 <= maxMsgLength)  // +1 for next char
+                    if (DS.GetLength() + (string.IsNullOrEmpty(DS.Unit) ? 2 : 1) <= maxMsgLength)  // +1 for next char, +1 for '*' before the first
                         DS.Unit += unit[Idx];
                     else
                     {

@@ -104,6 +104,8 @@ namespace SelmeVia.Tests
 			Assert.True(flag.SendCommand("W1", "F.F(00000001)", None));
 			Assert.Equal("00000001", meter.Registers["F.F"]);
 			Assert.False(flag.SendCommand("W1", "9.9.9(1)", None));
+			// A split write keeps each data set within the limit, the '*' before the unit counted.
+			Assert.All(DataSet.Create("1.8.0", "5", "kWh", 9), set => Assert.True(set.GetLength() <= 9));
 
 			flag.ExecuteB0(None);
 		}
