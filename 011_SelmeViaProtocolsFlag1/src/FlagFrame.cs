@@ -262,6 +262,8 @@ namespace SelmeVia.Protocols.Flag1
             // The data between STX and the end marker is split into CR LF lines, each of which may
             // hold several items.
             string ds = data.GetRange(index, end - index).ToString();
+            // Move past the end marker and the block check that follows it.
+            index = end + 2;
             var dataSets = ds.Split(new string[] { crlfTerminator.ToString() }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in dataSets)
                 result.AddRange(DataSet.Parse(item));
