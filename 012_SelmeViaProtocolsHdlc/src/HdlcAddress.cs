@@ -195,7 +195,7 @@ namespace SelmeVia.Protocols.Hdlc
                 if (Scheme == HdlcAddressingScheme.FourByte)
                     return ((UpperAddress == 0x3FFF) || (LowerAddress == 0x3FFF));
                 else
-                    return ((UpperAddress == 0x3F) || (LowerAddress == 0x3F));
+                    return ((UpperAddress == 0x7F) || (LowerAddress == 0x7F));
             }
 
         }
