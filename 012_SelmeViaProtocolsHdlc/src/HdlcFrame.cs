@@ -133,10 +133,9 @@ namespace SelmeVia.Protocols.Hdlc
             frame.Add(clientAddress.Create());
             frame.Add(HdlcControlField.Create_I(receiveNo, poll, sendNo));
             frame.Add(HdlcCheckSum.Compute(frame));
-            // An empty but non-null information buffer still gets a second checksum that
-            // Create_Type3 did not count in its length. Create_UI and Create_Test work the same
-            // way.
-            if (information is not null)
+            // An empty information buffer gets no second checksum, matching Create_Type3, which
+            // counts no length for it. Create_UI and Create_Test work the same way.
+            if (information is not null && information.Count > 0)
             {
                 frame.Add(information);
                 frame.Add(HdlcCheckSum.Compute(frame));
@@ -164,7 +163,7 @@ namespace SelmeVia.Protocols.Hdlc
             frame.Add(clientAddress.Create());
             frame.Add(HdlcControlField.Create_UI(poll));
             frame.Add(HdlcCheckSum.Compute(frame));
-            if (information is not null)
+            if (information is not null && information.Count > 0)
             {
                 frame.Add(information);
                 frame.Add(HdlcCheckSum.Compute(frame));
@@ -192,7 +191,7 @@ namespace SelmeVia.Protocols.Hdlc
             frame.Add(clientAddress.Create());
             frame.Add(HdlcControlField.Create_Test(poll));
             frame.Add(HdlcCheckSum.Compute(frame));
-            if (information is not null)
+            if (information is not null && information.Count > 0)
             {
                 frame.Add(information);
                 frame.Add(HdlcCheckSum.Compute(frame));

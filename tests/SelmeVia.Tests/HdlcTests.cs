@@ -57,6 +57,9 @@ namespace SelmeVia.Tests
 			Assert.Equal(Hex("7EA02B032110FBAF"), frame.GetRange(0, 8));
 			Assert.Equal(Hex("470F"), HdlcCheckSum.Compute(frame.GetRange(1, 7)));
 			Assert.Equal(Hex("470F"), HdlcCheckSum.Compute(frame.GetRange(1, frame.Count - 2)));
+			// An empty information field adds no FCS, as the length in the format field says.
+			var empty = HdlcFrame.Create_I(server, client, new ByteBuffer(), false, true, 0, 0);
+			Assert.Equal(empty.Count - 2, empty[2]);
 		}
 
 		[Fact]
