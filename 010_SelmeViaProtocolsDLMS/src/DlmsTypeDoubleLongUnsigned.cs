@@ -29,13 +29,13 @@ namespace SelmeVia.Protocols.DLMS
     [XmlAttribute]
     public override string ValueAsInvariantString
     {
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-      set => this.value = uint.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
+      set => this.value = uint.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
 
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     /// <summary>
     /// True only for 4294967295 (FF FF FF FF).

@@ -30,15 +30,15 @@ namespace SelmeVia.Protocols.DLMS
     [XmlAttribute]
     public override string ValueAsInvariantString
     {
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
       // Accepts only 0 to 255. Any other text makes byte.Parse throw, and the stored value stays
       // unchanged.
-      set => this.value = byte.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      set => this.value = byte.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
 
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     public override bool ValueIsNumber => true;
 

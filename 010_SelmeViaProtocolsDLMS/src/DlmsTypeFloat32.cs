@@ -27,8 +27,8 @@ namespace SelmeVia.Protocols.DLMS
     public override string ValueAsInvariantString
     {
       // Invariant culture keeps '.' as the decimal point in XML whatever the host locale is.
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-      set => this.value = float.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
+      set => this.value = float.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
@@ -36,7 +36,7 @@ namespace SelmeVia.Protocols.DLMS
     /// <summary>
     /// Widening to double can show extra digits. For example, 0.1f becomes 0.100000001490116.
     /// </summary>
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     public override bool ValueIsNumber => true;
 

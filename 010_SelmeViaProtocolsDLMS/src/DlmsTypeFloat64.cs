@@ -26,10 +26,10 @@ namespace SelmeVia.Protocols.DLMS
     [XmlAttribute]
     public override string ValueAsInvariantString
     {
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
       // Parses with invariant culture, so "1.5" is read the same way on every host. Text that is
       // not a number makes double.Parse throw.
-      set => this.value = double.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      set => this.value = double.Parse(value, CultureInfo.InvariantCulture);
     }
 
     /// <summary>

@@ -32,13 +32,13 @@ namespace SelmeVia.Protocols.DLMS
     public override string ValueAsInvariantString
     {
       // Invariant culture keeps the XML text independent of the host locale.
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-      set => this.value = float.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
+      set => this.value = float.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
 
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     public override bool ValueIsNumber => true;
 

@@ -29,14 +29,14 @@ namespace SelmeVia.Protocols.DLMS
     [XmlAttribute]
     public override string ValueAsInvariantString
     {
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
       // Accepts only -128 to 127. Any other text makes sbyte.Parse throw.
-      set => this.value = sbyte.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      set => this.value = sbyte.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
 
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     public override bool ValueIsNumber => true;
 

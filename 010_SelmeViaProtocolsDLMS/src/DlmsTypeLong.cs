@@ -28,7 +28,7 @@ namespace SelmeVia.Protocols.DLMS
     public DlmsTypeLong(ushort value)
     {
       ByteBuffer byteBuffer = new ByteBuffer();
-      byteBuffer.Add((byte) ((int) value >> 8));
+      byteBuffer.Add((byte) (value >> 8));
       byteBuffer.Add((byte) value);
       this.value = DlmsTypeLong.parseRawData(byteBuffer);
     }
@@ -38,13 +38,13 @@ namespace SelmeVia.Protocols.DLMS
     [XmlAttribute]
     public override string ValueAsInvariantString
     {
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-      set => this.value = short.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
+      set => this.value = short.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
 
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     public override bool ValueIsNumber => true;
 

@@ -26,8 +26,8 @@ namespace SelmeVia.Protocols.DLMS
     [XmlAttribute]
     public override string ValueAsInvariantString
     {
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-      set => this.value = long.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
+      set => this.value = long.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
@@ -35,7 +35,7 @@ namespace SelmeVia.Protocols.DLMS
     /// <summary>
     /// A double holds exact integers only up to 2^53, so larger magnitudes are rounded here.
     /// </summary>
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     public override bool ValueIsNumber => true;
 

@@ -26,8 +26,8 @@ namespace SelmeVia.Protocols.DLMS
     [XmlAttribute]
     public override string ValueAsInvariantString
     {
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-      set => this.value = ulong.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
+      set => this.value = ulong.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
@@ -35,7 +35,7 @@ namespace SelmeVia.Protocols.DLMS
     /// <summary>
     /// Values above 2^53 lose precision when converted to double.
     /// </summary>
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     /// <summary>
     /// True only when all 8 bytes are FF.

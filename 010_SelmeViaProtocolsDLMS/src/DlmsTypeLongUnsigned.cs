@@ -26,14 +26,14 @@ namespace SelmeVia.Protocols.DLMS
     [XmlAttribute]
     public override string ValueAsInvariantString
     {
-      get => this.value.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+      get => this.value.ToString(CultureInfo.InvariantCulture);
       // Accepts only 0 to 65535. Any other text makes ushort.Parse throw.
-      set => this.value = ushort.Parse(value, (IFormatProvider) CultureInfo.InvariantCulture);
+      set => this.value = ushort.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public override string ValueAsString => this.value.ToString();
 
-    public override double ValueAsDouble => (double) this.value;
+    public override double ValueAsDouble => this.value;
 
     /// <summary>
     /// True only for 65535 (FF FF).
