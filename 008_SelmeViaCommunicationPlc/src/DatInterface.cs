@@ -499,7 +499,7 @@ namespace SelmeVia.Communication.Plc
                                     // The PID is looked up by the meter's source address, not by a
                                     // transaction id.
                                     byte pid = parent.DataReqQue_GetPidFromAdr(saddr);
-                                    parent.DataIndication(DSAP, LSAP, saddr, 0, len, wData);
+                                    parent.DataIndication(DSAP, LSAP, dadr, saddr, len, wData);
                                     MecaInterface.DataIndication(pid, wData);
 
                                     return true;

@@ -1040,7 +1040,7 @@ namespace SelmeVia.Communication.Plc
 					{
 						for (i = 0; i < 5; i++)
 						{
-							if ((Requests.DataRequests[i].Adr == DestinationAddress) && (Requests.DataRequests[i].Status == QueStatus.ST_OCCUPIED))
+							if ((Requests.DataRequests[i].Adr == SourceAddress) && (Requests.DataRequests[i].Status == QueStatus.ST_OCCUPIED))
 							{
 								// que must be LOCKED
 								Requests.DataRequests[i].Status = QueStatus.ST_LOCKED;
