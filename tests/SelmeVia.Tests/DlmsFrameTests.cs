@@ -5,7 +5,7 @@ using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {
-	/// <summary>Association frames, wrappers, pushed notifications (J14, 010 side) and ciphering.</summary>
+	/// <summary>Association frames, wrappers, pushed notifications and ciphering.</summary>
 	public class DlmsFrameTests
 	{
 		static readonly DlmsApplicationNameContextId LN = new DlmsApplicationNameContextId(DlmsReferencingType.LOGICAL_NAME, false);

@@ -41,7 +41,7 @@ namespace SelmeVia.Tests
 		private static DlmsException Fails(Action call) => Assert.Throws<DlmsException>(call);
 
 		[Fact]
-		public void J6_AssociationReadsAttributesValuesTimeAndDisconnectorThenReleases()
+		public void AssociationReadsAttributesValuesTimeAndDisconnectorThenReleases()
 		{
 			var meter = new DlmsMeter();
 			var noon = new DateTime(2030, 5, 6, 12, 0, 0, DateTimeKind.Utc);
@@ -80,7 +80,7 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void J7_WritesAndMethodsAreSeenWhenReadBack()
+		public void WritesAndMethodsAreSeenWhenReadBack()
 		{
 			var meter = new DlmsMeter();
 			var p = Wrapper(meter);
@@ -105,8 +105,7 @@ namespace SelmeVia.Tests
 			p.ReadDisconnector(disconnector, null, None);
 			Assert.False(disconnector.OutputState.Value);
 
-			// ACTION-Request-With-List (mended: the fit check left the method collection at its end,
-			// so nothing was sent and the call still reported success).
+			// ACTION-Request-With-List: the fit check leaves the method collection where the calls start.
 			p.InvokeMethods(disconnector, new[] {
 				new DlmsMethodInfo(DlmsDisconnectControl.METHOD_REMOTE_DISCONNECT, "remote_disconnect", new DlmsTypeInteger(0)),
 				new DlmsMethodInfo(DlmsDisconnectControl.METHOD_REMOTE_RECONNECT, "remote_reconnect", new DlmsTypeInteger(0)) }, out DlmsActionResponse[] results, None);
@@ -124,7 +123,7 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void J8_ShortNamesReadWriteAndListObjects()
+		public void ShortNamesReadWriteAndListObjects()
 		{
 			var meter = new DlmsMeter();
 			var p = Wrapper(meter);
@@ -137,7 +136,7 @@ namespace SelmeVia.Tests
 			p.ReadValue(register, null, None);
 			Assert.Equal("112000", register.Value.ValueAsString);
 
-			// object_list of the SN association sits at FA00 + 8 (mended: it was read at FA10).
+			// object_list of the SN association sits at FA00 + 8.
 			p.ReadObjectList(out DlmsObject[] objects, null, null, None);
 			Assert.Equal(new[] { "DlmsAssociationSN", "DlmsData", "DlmsClock", "DlmsRegister", "DlmsDisconnectControl", "DlmsProfileGeneric", "DlmsSecuritySetup", "DlmsImageTransfer" },
 				objects.Select(o => o.GetType().Name));
@@ -177,7 +176,7 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void J9_PasswordsHlsCipheringAndKeyTransfer()
+		public void PasswordsHlsCipheringAndKeyTransfer()
 		{
 			var meter = new DlmsMeter();
 			ReadAndAct(meter, false, s => Keys(s, DlmsSecurityType.LowLevelSecurity, "12345678"));
@@ -185,10 +184,9 @@ namespace SelmeVia.Tests
 			ReadAndAct(meter, false, s => Keys(s, DlmsSecurityType.HighLevelSecuritySHA256, "HlsSecret0123456"));
 			ReadAndAct(meter, true, s => { Keys(s, DlmsSecurityType.HighLevelSecurityGMAC, ""); Cipher(s, true, CipheringType.WithGlobalKey); });
 			ReadAndAct(meter, true, s => { Keys(s, DlmsSecurityType.LowLevelSecurity, "12345678"); Cipher(s, true, CipheringType.WithDedicatedKey); });
-			// Mended: a ciphered context with no authentication sent no calling-AP-title, so the
-			// meter could not decipher.
+			// A ciphered context with no authentication sends the calling-AP-title the meter deciphers with.
 			ReadAndAct(meter, true, s => { Keys(s, DlmsSecurityType.None, ""); Cipher(s, true, CipheringType.WithGlobalKey); });
-			// Mended: an authenticated-only ded- reply was checked with the global key.
+			// An authenticated-only ded- reply is checked with the dedicated key.
 			ReadAndAct(meter, true, s => { Keys(s, DlmsSecurityType.HighLevelSecurityGMAC, ""); Cipher(s, false, CipheringType.WithDedicatedKey); });
 
 			Assert.Equal(DlmsExceptionKind.AuthenticationFailure,
@@ -209,7 +207,7 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void J10_ProfileRangeInBlocksAndObjectListWithAndWithoutClassFilter()
+		public void ProfileRangeInBlocksAndObjectListWithAndWithoutClassFilter()
 		{
 			var meter = new DlmsMeter { MaxPduSize = 256 };
 			var p = Wrapper(meter);
@@ -224,7 +222,7 @@ namespace SelmeVia.Tests
 
 			p.ReadObjectList(out DlmsObject[] objects, null, DlmsProtocol.CURRENT_ASSOCIATION_OBIS_CODE, None);
 			Assert.Equal(8, objects.Length);
-			// Mended: the class filter went out as selector 2 (object_id_list) instead of 1 (class_list).
+			// The class filter goes out as selector 1 (class_list).
 			p.ReadObjectList(out objects, new ushort[] { 3, 8 }, null, DlmsProtocol.CURRENT_ASSOCIATION_OBIS_CODE, None);
 			Assert.Equal(new[] { typeof(DlmsClock), typeof(DlmsRegister) }, objects.Select(o => o.GetType()));
 		}
@@ -249,7 +247,7 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void J11_ImageTransferVerifyAndActivateReportProgress()
+		public void ImageTransferVerifyAndActivateReportProgress()
 		{
 			var meter = new DlmsMeter();
 			var progress = new Progress();
@@ -261,7 +259,7 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void J12_DlmsOverHdlc()
+		public void DlmsOverHdlc()
 		{
 			var meter = new DlmsMeter();
 			var hdlc = new HdlcCommunicator1 { InnerCommunicator = Tcp(new DlmsHdlcPort(meter, 0).Port) };
@@ -280,7 +278,7 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void J14_PushedEventAndDataNotifications()
+		public void PushedEventAndDataNotifications()
 		{
 			const string time = "07E80101010C0000000000 00";
 			// event-notification-request: time, class 7 / 0.0.99.98.0.255 / attribute 2, one buffer row
@@ -399,9 +397,8 @@ namespace SelmeVia.Tests
 		[Fact]
 		public void LongActionParametersGoInPblocks()
 		{
-			// Mended: the first pblock was sent as next-pblock (choice 2), its size was measured with
-			// the parameters, a list listed them again, and the final result was taken for a block
-			// number.
+			// The first pblock goes as first-pblock, its size is measured without the parameters, a
+			// list names them once, and the final result is not taken for a block number.
 			var meter = new DlmsMeter { MaxPduSize = 256 };
 			var image = TransferImage(meter, 400, new Progress());
 			Assert.Equal(image, meter.ActiveImage);
@@ -421,7 +418,7 @@ namespace SelmeVia.Tests
 		[Fact]
 		public void ShortNameReadOfALongBufferAsksForTheNextBlocks()
 		{
-			// Mended: the next-block READ left out the block-number-access choice.
+			// The next-block READ carries the block-number-access choice.
 			var p = Wrapper(new DlmsMeter { MaxPduSize = 256 });
 			p.CreateAssociation(DlmsReferencingType.SHORT_NAME, false, None);
 			var profile = new DlmsProfileGeneric(new DlmsTypeLong(0x0500), Ln("1.0.99.1.0.255"));
@@ -436,7 +433,7 @@ namespace SelmeVia.Tests
 	{
 	}
 
-	/// <summary>J18: DLMS through the PRIME base node stand-in, replies routed back by the PlcListener.</summary>
+	/// <summary>DLMS through the PRIME base node stand-in, replies routed back by the PlcListener.</summary>
 	[Collection(nameof(DlmsOverPlcTests))]
 	public class DlmsOverPlcTests : IClassFixture<PlcNetwork>
 	{
@@ -448,7 +445,7 @@ namespace SelmeVia.Tests
 		}
 
 		[Fact]
-		public void J18_DlmsOverPlc()
+		public void DlmsOverPlc()
 		{
 			net.WaitForTopology();
 			// The manager rejects time-outs of 10 s or less.

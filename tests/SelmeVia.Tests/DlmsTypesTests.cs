@@ -5,7 +5,7 @@ using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {
-	/// <summary>A-XDR data types and typed COSEM objects (J13).</summary>
+	/// <summary>A-XDR data types and typed COSEM objects.</summary>
 	public class DlmsTypesTests
 	{
 		internal static DlmsType Decode(ByteBuffer raw)

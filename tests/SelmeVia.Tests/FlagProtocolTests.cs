@@ -8,7 +8,7 @@ using static SelmeVia.Tests.TestHelpers;
 
 namespace SelmeVia.Tests
 {
-	/// <summary>IEC 62056-21 jobs J2, J3, J4 over TCP against the Flag meter stand-in, then the rules they rest on.</summary>
+	/// <summary>IEC 62056-21 readout, programming mode and mode E over TCP against the Flag meter stand-in, then the rules they rest on.</summary>
 	public class FlagProtocolTests
 	{
 		private static readonly CancellationToken None = CancellationToken.None;
@@ -28,7 +28,7 @@ namespace SelmeVia.Tests
 			return counters;
 		}
 
-		// J2: the baud rate character of the identification picks mode C (ack, then readout), A (readout with the
+		// The baud rate character of the identification picks mode C (ack, then readout), A (readout with the
 		// identification) or B (switch, then readout). Mode B drops bytes read together with the identification (on a line they
 		// come at the old baud rate); over TCP a cold first read can catch both, so mode B runs last.
 		[Fact]
@@ -76,7 +76,7 @@ namespace SelmeVia.Tests
 			Assert.Equal(FlagExceptionKind.InvalidBCC, e.Kind);
 		}
 
-		// J3: programming mode through GetPassword(seed), R1, W1, SendCommand, then B0 (which has no reply).
+		// Programming mode through GetPassword(seed), R1, W1, SendCommand, then B0 (which has no reply).
 		[Fact]
 		public void ProgrammingModeReadsWritesAndBreaks()
 		{
@@ -124,7 +124,7 @@ namespace SelmeVia.Tests
 			Assert.Equal("000042.0", flag.ExecuteCommand("R1", "2.8.0", "", None).Single().Value);
 		}
 
-		// J4: wake-up, then mode E: the identification offers "\2", the option select is sent and the line
+		// Wake-up, then mode E: the identification offers "\2", the option select is sent and the line
 		// switches to 8 data bits, no parity.
 		[Fact]
 		public void WakesUpAndSwitchesToHdlc()

@@ -14,11 +14,11 @@ namespace SelmeVia.Tests
 	{
 		private static HdlcAddress Address(ushort upper) => new HdlcAddress(HdlcAddressingScheme.OneByte, upper, 0);
 
-		// J5: TCP -> HDLC to the stand-in's HDLC port: SNRM/UA negotiating 32-byte frames, an AARQ sent in
+		// TCP -> HDLC to the stand-in's HDLC port: SNRM/UA negotiating 32-byte frames, an AARQ sent in
 		// two segments and its AARE, the association's object list reassembled from many segments (the
 		// sequence numbers wrap), DISC/UA.
 		[Fact]
-		public void J5_HdlcLinkCarriesLlcPdusToTheMeterStandIn()
+		public void HdlcLinkCarriesLlcPdusToTheMeterStandIn()
 		{
 			var meter = new DlmsMeter();
 			using var port = new DlmsHdlcPort(meter, 0);
