@@ -145,7 +145,7 @@ namespace SelmeVia.Tests
 		public void UnicastFirmwareUpgradeStartsAndReportsItsState()
 		{
 			net.WaitForTopology();
-			string image = Path.Combine(Path.GetTempPath(), "selmevia-meter-firmware.img");
+			string image = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			File.WriteAllBytes(image, Enumerable.Range(0, 1000).Select(i => (byte) i).ToArray());
 			var sw = Stopwatch.StartNew();
 			Assert.True(net.Manager.StartUnicastFup(new FupInfo { Eui48 = PlcNetwork.Meter1, PageSize = 64, FileName = image }));

@@ -37,9 +37,9 @@ namespace SelmeVia.Tests
 			return ((IPEndPoint) server.LocalEndpoint).Port;
 		}
 
-		private static TcpCommunicator Connect(int port)
+		private static TcpCommunicator Connect(int port, int timeout = 1000)
 		{
-			var com = LoopbackTcp(port, 1000);
+			var com = LoopbackTcp(port, timeout);
 			com.Connect(CancellationToken.None);
 			return com;
 		}
@@ -47,7 +47,8 @@ namespace SelmeVia.Tests
 		[Fact]
 		public void ExchangesBytesAndDisconnects()
 		{
-			using var com = Connect(StartPeer(true));
+			// The peer runs on the thread pool, which other tests' threads may keep busy for a while.
+			using var com = Connect(StartPeer(true), 10000);
 			Assert.True(com.Connected);
 
 			var data = new ByteBuffer("hello meter\r\n");
