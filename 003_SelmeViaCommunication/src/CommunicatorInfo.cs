@@ -56,13 +56,7 @@ public class CommunicatorInfo
 
         // Recurses once per layer, so a chain of wrapped communicators becomes a chain of infos.
         // It stops at the first layer with no inner communicator.
-        Communicator? inner = null;
-        if (communicator is SecondLayerCommunicator bc)
-        {
-            try { inner = bc.InnerCommunicator; }
-            catch (NullReferenceException) { }
-        }
-        if (inner != null)
-            InnerCommunicatorInfo = new CommunicatorInfo(inner);
+        if (communicator is SecondLayerCommunicator { HasInnerCommunicator: true } bc)
+            InnerCommunicatorInfo = new CommunicatorInfo(bc.InnerCommunicator);
     }
 }

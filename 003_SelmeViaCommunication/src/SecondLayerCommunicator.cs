@@ -26,6 +26,9 @@ namespace SelmeVia.Communication
             }
         }
 
+        // Tells whether InnerCommunicator is assigned, without the getter's exception.
+        internal bool HasInnerCommunicator => _InnerCommunicator != null;
+
         //Dispose
         protected override void dispose(bool disposing)
         {
