@@ -87,16 +87,17 @@ namespace SelmeVia.Communication.Dlms
                         InnerCommunicator.WaitFor(buffer,
                             new WaitingTerminateProc(wrapperWaitingTerminate), cancelToken);
                         int currentPosition = 0;
+                        ByteBuffer wpdu;
                         // Replies are split into WPDUs. Event notifications are skipped, and only
                         // the first other WPDU is unwrapped. If the buffer holds no such WPDU,
                         // received stays empty and an empty buffer is dispatched.
-                        while ((transportData = DlmsFrameWrapper.ExtractNextWpdu01(buffer, ref currentPosition)).Count > 0)
+                        while ((wpdu = DlmsFrameWrapper.ExtractNextWpdu01(buffer, ref currentPosition)).Count > 0)
                         {
                             cancelToken.ThrowIfCancellationRequested();
                             // ignore EventNotificationRequests
-                            if (DlmsFrameWrapper.IsEventNotificationRequest(transportData))
+                            if (DlmsFrameWrapper.IsEventNotificationRequest(wpdu))
                                 continue;
-                            received = DlmsFrameWrapper.UnWrap01(transportData, out dps, out sps);
+                            received = DlmsFrameWrapper.UnWrap01(wpdu, out dps, out sps);
                             break;
                         }
                         // A wait that returns without an exception ends the retry loop, whether or

@@ -876,7 +876,9 @@ namespace SelmeVia.Communication.Plc
             try
             {
 
-                Sck.Connect(remoteEP);
+                // A retry after a failed standard query or event enabling keeps the connected socket.
+                if (!Sck.Connected)
+                    Sck.Connect(remoteEP);
                 UplinkInterface.LogDebug(String.Format("DLP-MGM  Socket connected to {0}", Sck.RemoteEndPoint.ToString()));
 
             }

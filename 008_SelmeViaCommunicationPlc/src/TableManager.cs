@@ -40,15 +40,15 @@ namespace SelmeVia.Communication.Plc
         }
         public PrimeNode GetNodeFromMeterId(byte[] ID, byte len)
         {
-            // Only the length and the first 13 bytes are compared; a shorter ID is padded with
-            // zeros as SerNum is. Two serials with equal length and equal first 13 bytes resolve
-            // to the first such node.
+            // The length and all 17 bytes are compared; a shorter ID is padded with zeros as
+            // SerNum is.
             if (ID.Length < 17) Array.Resize(ref ID, 17);
             PrimeNode node = NodeTable.Find(x => x.serNrLen == len && x.SerNum[0] == ID[0] && x.SerNum[1] == ID[1]
                                                                     && x.SerNum[2] == ID[2] && x.SerNum[3] == ID[3] && x.SerNum[4] == ID[4]
                                                                     && x.SerNum[5] == ID[5] && x.SerNum[6] == ID[6] && x.SerNum[7] == ID[7]
                                                                     && x.SerNum[8] == ID[8] && x.SerNum[9] == ID[9] && x.SerNum[10] == ID[10]
-                                                                    && x.SerNum[11] == ID[11] && x.SerNum[12] == ID[12]);
+                                                                    && x.SerNum[11] == ID[11] && x.SerNum[12] == ID[12] && x.SerNum[13] == ID[13]
+                                                                    && x.SerNum[14] == ID[14] && x.SerNum[15] == ID[15] && x.SerNum[16] == ID[16]);
             if (node == null)
             {
                 return null;
@@ -108,8 +108,8 @@ namespace SelmeVia.Communication.Plc
         /// <summary>
         /// Merges a node event into the table. A match by MAC and by LNID+SID on the same entry is
         /// updated in place. Matches on different entries make the LNID+SID entry be dropped as a
-        /// duplicate. Only an LNID+SID match means its MAC is overwritten in effect by the new
-        /// values. No match means the node is added.
+        /// duplicate. Only an LNID+SID match means its MAC is overwritten by the new one. No match
+        /// means the node is added.
         /// </summary>
         public void Update(PrimeNode Node)
         {
@@ -204,11 +204,10 @@ namespace SelmeVia.Communication.Plc
                     {
                         UplinkInterface.LogInfo("DLP-MGM  Duplicity found, will overwrite older node eui");
                         n = nodeByUID;
+                        n.Eui48 = Node.Eui48;
                     }
                 }
 
-                // Eui48 itself is never copied, so an entry matched only by LNID+SID keeps its
-                // stored MAC.
                 n.LNID = Node.LNID; n.SID = Node.SID; n.LSID = Node.LSID; n.Level = Node.Level;
                 n.Timestamp = System.DateTime.Now.Ticks;
 

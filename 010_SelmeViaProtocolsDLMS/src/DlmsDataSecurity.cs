@@ -44,7 +44,7 @@ namespace SelmeVia.Protocols.DLMS
             ByteBuffer tag;
             ByteBuffer ciphertext = encryptAesGcm(plainText, authData, (Settings.CipheringType == CipheringType.WithGlobalKey) ? Settings.EKglobal : Settings.EKdedicated, FrameCounter, Settings.SecuritySuiteId, Settings.ClientSysTitleHex, out tag);
 
-            ByteBuffer protectedApdu = encrypt ? ciphertext : apdu;
+            ByteBuffer protectedApdu = encrypt ? ciphertext : new ByteBuffer(apdu);
             if (authentize)
                 protectedApdu.Add(tag);
             return Frame.CreateDataWithTagAndLength(protectedApduTag, securityHeader.Create() + protectedApdu);

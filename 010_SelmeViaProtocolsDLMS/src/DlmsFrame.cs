@@ -390,8 +390,9 @@ namespace SelmeVia.Protocols.DLMS
                 int len = 0;
                 for (count = 0; count < variables.Length; ++count)
                 {
-                    //actual data [1 byte tag  + PDU size bytes ] + total PDU len
-                    if (1 + Frame.CreateVariableLengthSize(count) + len > maxPDUSize)
+                    //actual data [1 byte tag  + PDU size bytes ] + total PDU len, with this item;
+                    //the first item is always taken
+                    if (count > 0 && 1 + Frame.CreateVariableLengthSize(count + 1) + len + variables[count].GetSizeInBytes() > maxPDUSize)
                     {
                         break;
                     }
@@ -663,8 +664,9 @@ namespace SelmeVia.Protocols.DLMS
                 for (count = 0; count < attributes.Length; ++count)
                 {
                     // Three bytes are reserved for the get-request tag, the choice and the invoke
-                    // id, plus the bytes of the list count.
-                    if (3 + Frame.CreateVariableLengthSize(count) + len > maxPDUSize)
+                    // id, plus the bytes of the list count. This item must fit too; the first is
+                    // always taken.
+                    if (count > 0 && 3 + Frame.CreateVariableLengthSize(count + 1) + len + attributes[count].GetSizeInBytes() > maxPDUSize)
                     {
                         break;
                     }

@@ -1078,9 +1078,8 @@ namespace SelmeVia.Protocols.DLMS
                 if (i >= firstNotTransferBlock)
                 {
                     this.showStatus(String.Format(rsUploadingBlock + "...", i + 1, blockCount));
-                    // The final block is sent with the full buffer length. Bytes beyond the last
-                    // read are left over from the previous block.
-                    fupTransferBlock(imgTransfer, i, new DlmsTypeOctetString(blockBuffer), cancellationToken);
+                    // The final block is sent with only the bytes read.
+                    fupTransferBlock(imgTransfer, i, new DlmsTypeOctetString(new ByteBuffer(blockBuffer).GetRange(0, length)), cancellationToken);
                     if (updateProgress != null)
                     {
                         updateProgress.SetFinishedSteps(i + 1);
@@ -1120,7 +1119,10 @@ namespace SelmeVia.Protocols.DLMS
             }
             catch (DlmsException)
             {
-                // just ignore it
+                // A failed action still gives its result, which the switch below checks; an error
+                // that came before any result is raised.
+                if (verifyStatus == null)
+                    throw;
             }
 
             switch (verifyStatus.ActionResult.Value)
@@ -1168,7 +1170,10 @@ namespace SelmeVia.Protocols.DLMS
             }
             catch (DlmsException)
             {
-                // just ignore it
+                // A failed action still gives its result, which the switch below checks; an error
+                // that came before any result is raised.
+                if (activateStatus == null)
+                    throw;
             }
 
             switch (activateStatus.ActionResult.Value)
@@ -1208,9 +1213,9 @@ namespace SelmeVia.Protocols.DLMS
                 block = (UInt32)imgTransfer.ImageFirstNotTransferredBlockNumber.ValueAsDouble)
             {
                 firmwareStorageCommunicator.Seek(block * blockBuffer.Length, SeekOrigin.Begin);
-                firmwareStorageCommunicator.Read(blockBuffer, 0, blockBuffer.Length);
+                int length = firmwareStorageCommunicator.Read(blockBuffer, 0, blockBuffer.Length);
 
-                fupTransferBlock(imgTransfer, block, new DlmsTypeOctetString(blockBuffer), cancellationToken);
+                fupTransferBlock(imgTransfer, block, new DlmsTypeOctetString(new ByteBuffer(blockBuffer).GetRange(0, length)), cancellationToken);
 
                 // The meter is asked again after every block, so the loop stops only once the
                 // meter reports that all blocks are in.

@@ -292,13 +292,13 @@ namespace MeterStandIn
 		byte ImageTransfer(CosemObject o, int method, Ax p)
 		{
 			long status = Ax.Parse(o.Attributes[6]).Num;
+			long blockSize = Ax.Parse(o.Attributes[2]).Num;
 			if (method == 1)		// image_transfer_initiate {image_identifier, image_size}
 			{
 				if (p.Items == null || p.Items.Count != 2 || p[0].Tag != 0x09 || p[1].Tag != 0x06)
 					return TypeUnmatched;
 				if (Ax.Parse(o.Attributes[5]).Num == 0)
 					return ReadWriteDenied;
-				long blockSize = Ax.Parse(o.Attributes[2]).Num;
 				imageId = p[0].Raw;
 				imageSize = p[1].Num;
 				imageBlocks = new byte[(imageSize + blockSize - 1) / blockSize][];
@@ -310,6 +310,8 @@ namespace MeterStandIn
 					return TypeUnmatched;
 				if (status != 1 || p[0].Num >= imageBlocks.Length)
 					return ReadWriteDenied;
+				if (p[1].Raw.Length != Math.Min(blockSize, imageSize - p[0].Num * blockSize))	// every block but the last is whole
+					return OtherReason;
 				imageBlocks[p[0].Num] = p[1].Raw;
 			}
 			else if (status == 0)

@@ -39,6 +39,8 @@ namespace MeterStandIn
 
 		/// <summary>Times the node list was asked for.</summary>
 		public int TopologyReads;
+		/// <summary>Event enablings the base node leaves unanswered before it answers them, as one that is still starting.</summary>
+		public int UnansweredEventEnables;
 		public int MgmPort => mgm.Port;
 		public int DataPort => data.Port;
 
@@ -148,6 +150,11 @@ namespace MeterStandIn
 							Send(client, Message(GetDcStd, 0x00)); // flags bit 0x20 clear: PRIME
 							break;
 						case EnableEvent:
+							if (UnansweredEventEnables > 0)
+							{
+								UnansweredEventEnables--;
+								break;
+							}
 							ushort id = tlv.TryGetValue(0x901, out byte[] v) && v.Length == 2 ? U16(v, 0) : (ushort) 0;
 							lock (client.Events)
 								client.Events.Add(id);

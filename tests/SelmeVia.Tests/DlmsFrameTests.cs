@@ -123,8 +123,10 @@ namespace SelmeVia.Tests
 			client.Settings.AuthentizeRequest = authenticate;
 			client.FrameCounter.CounterVaule = 0x01234567;
 			const string apdu = "C001C100080000010000FF0200";
-			ByteBuffer protectedApdu = client.Protect(Hex(apdu));
+			ByteBuffer request = Hex(apdu);
+			ByteBuffer protectedApdu = client.Protect(request);
 			Assert.StartsWith(header, protectedApdu.AsHexStringLSB);
+			Assert.Equal(apdu, request.AsHexStringLSB);
 			Assert.Equal(apdu, Security(true).Extract(protectedApdu).AsHexStringLSB);
 			Assert.Equal(20, DlmsFramesLength.GetUnprotectedDataLength(DlmsFramesLength.GetProtectedDataLength(20, encrypt, authenticate), encrypt, authenticate));
 

@@ -256,6 +256,12 @@ namespace SelmeVia.Tests
 			Assert.Equal((8, 8), (progress.All, progress.Done));
 			Assert.Equal(7, progress.Log.Count);
 			Assert.Equal(Ax.Enum(6).Encode(), meter.GetAttribute(18, "0.0.44.0.0.255", 6));
+
+			// An error that comes before any action result (here no association) is raised as it is.
+			var idle = Wrapper(meter);
+			var transfer = new DlmsImageTransfer(Ln("0.0.44.0.0.255"));
+			Fails(() => idle.VerifyImage(transfer, None));
+			Fails(() => idle.ActivateImage(transfer, None));
 		}
 
 		[Fact]
@@ -324,8 +330,9 @@ namespace SelmeVia.Tests
 			Assert.Equal(DlmsExceptionKind.ServiceError, Fails(() => p.CreateAssociation(DlmsReferencingType.LOGICAL_NAME, false, None)).Kind);
 		}
 
-		/// <summary>A wrapper peer on loopback that answers the n-th request with the n-th APDU.</summary>
-		private static int ScriptedPeer(params string[] replies)
+		/// <summary>A wrapper peer on loopback that answers the n-th request with the n-th APDU (a reply that starts
+		/// with "WPDU " goes out as it is) and keeps each request it reads in requests.</summary>
+		private static int ScriptedPeer(List<byte[]> requests, params string[] replies)
 		{
 			var server = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
 			server.Start();
@@ -342,12 +349,22 @@ namespace SelmeVia.Tests
 					var body = new byte[(head[6] << 8) | head[7]];
 					for (int done = 0; done < body.Length; )
 						done += stream.Read(body, done, body.Length - done);
+					if (requests != null)
+						lock (requests)
+							requests.Add(head.Concat(body).ToArray());
+					if (reply.StartsWith("WPDU "))
+					{
+						stream.Write((byte[]) Hex(reply.Substring(5)));
+						continue;
+					}
 					var apdu = (byte[]) Hex(reply);
 					stream.Write((byte[]) (Hex("0001 0001 0010" + apdu.Length.ToString("X4")) + apdu));
 				}
 			}) { IsBackground = true }.Start();
 			return ((IPEndPoint) server.LocalEndpoint).Port;
 		}
+
+		private static int ScriptedPeer(params string[] replies) => ScriptedPeer(null, replies);
 
 		private const string Aare = "6129 A109060760857405080101 A203020100 A305A103020100 BE10040E 0800065F1F0400007E1F 0400 0007";
 
@@ -361,6 +378,34 @@ namespace SelmeVia.Tests
 			Assert.Equal(DlmsExceptionKind.COMMUNICATION_FAULT, e.Kind);
 			Assert.Contains("2", e.Message);
 			Assert.Equal(DlmsExceptionKind.CONFIRMED_SERVICE_ERROR, Fails(() => p.ReadValue(register, null, None)).Kind);
+		}
+
+		[Fact]
+		public void AReplyThatDoesNotUnwrapIsAskedForAgainWithTheSameRequest()
+		{
+			// The first reply is a WPDU of version 2, which the wrapper refuses and repeats its request.
+			var requests = new List<byte[]>();
+			var p = Wrapper(ScriptedPeer(requests, "WPDU 0002 0001 0010 0002 0E01", Aare));
+			p.CreateAssociation(DlmsReferencingType.LOGICAL_NAME, false, None);
+			lock (requests)
+				Assert.Equal(requests[0], requests[1]);
+		}
+
+		[Fact]
+		public void AttributeListsAreSplitWithinTheMeterPduSize()
+		{
+			// Each GET or READ of the meter's nine clock attributes fits the PDU size the meter gave.
+			var all = Enumerable.Range(1, 9).Select(id => new DlmsAttributeInfo((sbyte) id, "")).ToArray();
+			var p = Wrapper(new DlmsMeter { MaxPduSize = 64 });
+			p.CreateAssociation(DlmsReferencingType.LOGICAL_NAME, false, None);
+			var clock = new DlmsClock(Ln("0.0.1.0.0.255"));
+			p.ReadAttributes(clock, all, null, None);
+			Assert.Equal(60, clock.DaylightSavingsDeviation.Value);
+			p = Wrapper(new DlmsMeter { MaxPduSize = 20 });
+			p.CreateAssociation(DlmsReferencingType.SHORT_NAME, false, None);
+			clock = new DlmsClock(new DlmsTypeLong(0x0200), Ln("0.0.1.0.0.255"));
+			p.ReadAttributes(clock, all, null, None);
+			Assert.Equal(60, clock.DaylightSavingsDeviation.Value);
 		}
 
 		[Fact]

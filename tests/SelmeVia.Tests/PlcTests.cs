@@ -36,12 +36,12 @@ namespace SelmeVia.Tests
 			WaitUntil(() => BaseNode.TopologyReads > 0 && Listener.Manager.GetMeters().Length >= 3);
 		}
 
-		public static void WaitUntil(Func<bool> condition)
+		public static void WaitUntil(Func<bool> condition, int timeout = 20000)
 		{
 			var sw = Stopwatch.StartNew();
 			while (!condition())
 			{
-				Assert.True(sw.ElapsedMilliseconds < 20000, "timed out");
+				Assert.True(sw.ElapsedMilliseconds < timeout, "timed out");
 				Thread.Sleep(50);
 			}
 		}
@@ -185,7 +185,8 @@ namespace SelmeVia.Tests
 		public void SerialNumbersAndAddressesMapBothWays()
 		{
 			var table = new TableManager(new PlcListener(), null);
-			foreach (var (eui, serial, address) in new[] { (1UL, "SMV1", (ushort) 0x105), (2UL, "SMV10", (ushort) 0x106), (3UL, "", (ushort) 0xFFFF) })
+			foreach (var (eui, serial, address) in new[] { (1UL, "SMV1", (ushort) 0x105), (2UL, "SMV10", (ushort) 0x106), (3UL, "", (ushort) 0xFFFF),
+				(4UL, "SMV00000000000001", (ushort) 0x107), (5UL, "SMV00000000000002", (ushort) 0x108) })
 			{
 				var node = new SelmeVia.Communication.Plc.PrimeNode { Eui48 = eui, LNID = (ushort) eui, SID = 0, cl432Adr = address, serNrLen = (ushort) serial.Length };
 				Encoding.ASCII.GetBytes(serial).CopyTo(node.SerNum, 0);
@@ -197,7 +198,37 @@ namespace SelmeVia.Tests
 			Assert.Null(table.Get432Address(""));
 			Assert.Equal("SMV1", table.GetSerialNo(0x105));
 			Assert.Equal("SMV10", table.GetSerialNo(0x106));
-			Assert.Null(table.GetSerialNo(0x107));
+			Assert.Equal((ushort) 0x108, table.Get432Address("SMV00000000000002"));
+			Assert.Null(table.GetSerialNo(0x109));
+
+			// A node that comes back with the same LNID and SID under a new MAC is found by the new one.
+			table.Update(new SelmeVia.Communication.Plc.PrimeNode { Eui48 = 6, LNID = 1, SID = 0 });
+			Assert.Equal((ushort) 0x105, table.GetNodeFromMac(6)?.cl432Adr);
+		}
+	}
+
+	/// <summary>Its own base node, so it runs alone as DLMS over PLC does.</summary>
+	[Collection(nameof(DlmsOverPlcTests))]
+	public class PlcStartTests
+	{
+		[Fact]
+		public void ManagerStartsOverOnItsConnectionWhenTheBaseNodeMissesEventEnabling()
+		{
+			// Five unanswered enablings of one event fail the start; the manager's next try goes on the same connection.
+			using var baseNode = new PrimeBaseNode("0A0B0C000001:261:SMV0001", 0, 0, 200) { UnansweredEventEnables = 5 };
+			using var listener = new PlcListener { Name = "Prime" };
+			listener.ListenerParams["DriverIp"] = "127.0.0.1";
+			listener.ListenerParams["DriverMgmPort"] = baseNode.MgmPort.ToString();
+			listener.ListenerParams["DriverDatPort"] = baseNode.DataPort.ToString();
+			listener.Start();
+			try
+			{
+				PlcNetwork.WaitUntil(() => listener.Manager.Get432Address("SMV0001") != null, 40000);
+			}
+			finally
+			{
+				listener.ShutDown();
+			}
 		}
 	}
 }
